@@ -1,0 +1,208 @@
+using ProjectHoursApp.UIComponents;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
+
+namespace ProjectHoursApp.Views
+{
+    public partial class ApprovedPeriodPage : ContentPage
+    {
+        /// <summary>
+        /// Builds each row in code instead of XAML; every row gets its own cell, name scope and
+        /// bindings, all resolved against that row's binding context.
+        /// </summary>
+        DataTemplate LoadDataTemplate() => new DataTemplate(() =>
+        {
+            var viewCell = new ExpandableViewCell();
+            var stkMainLayout = new StackLayout();
+            var grid = new Grid();
+            var stackLayout = new StackLayout();
+            var label = new Label();
+            var lblContractHours = new Label();
+            var lblProjectTotalTime = new Label();
+            var chkApproved = new CheckBox();
+            var gridHoursTotal = new Grid();
+
+            // Each cell gets its own name scope so the same names can be registered once per row
+            // without clashing between rows.
+            INameScope nameScope = new NameScope();
+            NameScope.SetNameScope(viewCell, nameScope);
+            nameScope.RegisterName("LabelUserName", label);
+            // StyleId is filled only when still unset, so any value already assigned to the
+            // control is kept.
+            if (label.StyleId == null) label.StyleId = "LabelUserName";
+            nameScope.RegisterName("LabelContractHours", lblContractHours);
+            if (lblContractHours.StyleId == null) lblContractHours.StyleId = "LabelContractHours";
+            nameScope.RegisterName("LabelProjectTotalTime", lblProjectTotalTime);
+            if (lblProjectTotalTime.StyleId == null) lblProjectTotalTime.StyleId = "LabelProjectTotalTime";
+            nameScope.RegisterName("CheckboxApproved", chkApproved);
+            if (chkApproved.StyleId == null) chkApproved.StyleId = "CheckboxApproved";
+            nameScope.RegisterName("GridHoursTotal", gridHoursTotal);
+            if (gridHoursTotal.StyleId == null) gridHoursTotal.StyleId = "GridHoursTotal";
+
+            // The whole cell reacts to a tap, so tapping anywhere on the row goes to the page's
+            // tap handler.
+            viewCell.Tapped += TapGestureRecognizer_Tapped;
+            stkMainLayout.SetValue(View.VerticalOptionsProperty, LayoutOptions.StartAndExpand);
+
+            object boolToColor;
+            // The page's own resources are searched first, then the application's; if neither
+            // holds "boolToColor" the value stays null and the binding gets no converter.
+            if (!Resources.TryGetValue("boolToColor", out boolToColor))
+                Application.Current.Resources.TryGetValue("boolToColor", out boolToColor);
+
+            var bindableBackgroundColor = new BindingExtension();
+
+
+            bindableBackgroundColor.Converter = (IValueConverter)boolToColor;
+
+
+            // The background follows the row's IsSelected flag through the converter, which is
+            // what highlights the selected row.
+            bindableBackgroundColor.Path = "IsSelected";
+            // ProvideValue is called with a null service provider; it only turns the path and
+            // converter into a binding.
+            BindingBase bindableBackgroundColorBinding = ((IMarkupExtension<BindingBase>)bindableBackgroundColor).ProvideValue(null);
+            stkMainLayout.SetBinding(VisualElement.BackgroundColorProperty, (BindingBase)bindableBackgroundColorBinding);
+
+
+
+            var columnDef = new ColumnDefinition();
+            // Star widths share the row as 56 : 20 : 24 of the available width, so on a
+            // 300-point-wide row the columns get 168, 60 and 72 points.
+            columnDef.SetValue(ColumnDefinition.WidthProperty, new GridLengthTypeConverter().ConvertFromInvariantString("56*"));
+            grid.ColumnDefinitions.Add(columnDef);
+            var columnDef2 = new ColumnDefinition();
+            columnDef2.SetValue(ColumnDefinition.WidthProperty, new GridLengthTypeConverter().ConvertFromInvariantString("20*"));
+            grid.ColumnDefinitions.Add(columnDef2);
+            var columnDef3 = new ColumnDefinition();
+            columnDef3.SetValue(ColumnDefinition.WidthProperty, new GridLengthTypeConverter().ConvertFromInvariantString("24*"));
+            grid.ColumnDefinitions.Add(columnDef3);
+
+
+
+            stackLayout.SetValue(Grid.ColumnProperty, 0);
+            stackLayout.SetValue(StackLayout.OrientationProperty, StackOrientation.Horizontal);
+
+
+
+
+            var userName = new BindingExtension();
+            userName.Path = "UserName";
+            BindingBase userNameBinding = ((IMarkupExtension<BindingBase>)userName).ProvideValue(null);
+            label.SetBinding(Label.TextProperty, (BindingBase)userNameBinding);
+
+            // Name and contract hours share column 0 side by side; the name uses the Small font
+            // size and the hours use Micro.
+            label.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Small, typeof(Label)));
+            label.SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Start"));
+            label.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
+            stackLayout.Children.Add(label);
+
+
+
+
+            var contractHours = new BindingExtension();
+            contractHours.Path = "ContractHours";
+            BindingBase contractHoursBinding = ((IMarkupExtension<BindingBase>)contractHours).ProvideValue(null);
+            lblContractHours.SetBinding(Label.TextProperty, binding: (BindingBase)contractHoursBinding);
+            lblContractHours.SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Start"));
+            lblContractHours.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Micro, typeof(Label)));
+            lblContractHours.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
+
+
+            stackLayout.Children.Add(lblContractHours);
+            grid.Children.Add(stackLayout);
+
+
+
+            lblProjectTotalTime.SetValue(Grid.ColumnProperty, 1);
+            // NoWrap keeps the total on one line in its 20% column.
+            lblProjectTotalTime.SetValue(Label.LineBreakModeProperty, LineBreakMode.NoWrap);
+            var projectTotalTime = new BindingExtension();
+            projectTotalTime.Path = "ProjectTotalTime";
+            BindingBase projectTotalTimeBinding = ((IMarkupExtension<BindingBase>)projectTotalTime).ProvideValue(null);
+            lblProjectTotalTime.SetBinding(Label.TextProperty, (BindingBase)projectTotalTimeBinding);
+            lblProjectTotalTime.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Small, typeof(Label)));
+            lblProjectTotalTime.SetValue(Label.HorizontalOptionsProperty, LayoutOptions.End);
+            lblProjectTotalTime.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
+
+            grid.Children.Add(lblProjectTotalTime);
+
+
+            chkApproved.SetValue(Grid.ColumnProperty, 2);
+            var approve = new BindingExtension();
+            approve.Path = "Approved";
+            BindingBase approveBinding = ((IMarkupExtension<BindingBase>)approve).ProvideValue(null);
+            chkApproved.SetBinding(CheckBox.IsCheckedProperty, (BindingBase)approveBinding);
+            chkApproved.SetValue(CheckBox.ColorProperty, Color.Green);
+            // Disabled so the tick only shows the bound Approved value and cannot be changed from
+            // the row.
+            chkApproved.SetValue(VisualElement.IsEnabledProperty, false);
+            chkApproved.SetValue(View.HorizontalOptionsProperty, LayoutOptions.End);
+            grid.Children.Add(chkApproved);
+
+            stkMainLayout.Children.Add(grid);
+
+
+            var expandState = new BindingExtension();
+            // The detail grid is shown only while the row is selected, tied to the same IsSelected
+            // flag as the highlight.
+            expandState.Path = "IsSelected";
+            BindingBase expandStateBinding = ((IMarkupExtension<BindingBase>)expandState).ProvideValue(null);
+            gridHoursTotal.SetBinding(VisualElement.IsVisibleProperty, (BindingBase)expandStateBinding);
+
+            gridHoursTotal.SetValue(VisualElement.VerticalOptionsProperty, LayoutOptions.End);
+
+            var colDef = new ColumnDefinition();
+            // One column only; both project lists go into column 0 of it.
+            gridHoursTotal.ColumnDefinitions.Add(colDef);
+
+            var stkProjectHoursHorizOuter = new StackLayout();
+            stkProjectHoursHorizOuter.SetValue(Grid.ColumnProperty, 0);
+            // Zero spacing keeps the generated project rows packed together.
+            stkProjectHoursHorizOuter.SetValue(StackLayout.SpacingProperty, 0d);
+
+            var parentProjects = new BindingExtension();
+            parentProjects.Path = "ParentProjects";
+            BindingBase parentProjectsBinding = ((IMarkupExtension<BindingBase>)parentProjects).ProvideValue(null);
+            // BindableLayout creates one child per item in ParentProjects using the template set
+            // below.
+            stkProjectHoursHorizOuter.SetBinding(BindableLayout.ItemsSourceProperty, parentProjectsBinding);
+            var parentProjectTemplate = new DataTemplate(LoadParentProjectTemplate);
+
+            stkProjectHoursHorizOuter.SetValue(BindableLayout.ItemTemplateProperty, parentProjectTemplate);
+            gridHoursTotal.Children.Add(stkProjectHoursHorizOuter);
+
+            var stkProjectHoursHoriz = new StackLayout();
+            // This list also sits in column 0 of the same single-column grid as the parent
+            // projects list.
+            stkProjectHoursHoriz.SetValue(Grid.ColumnProperty, 0);
+            stkProjectHoursHoriz.SetValue(StackLayout.SpacingProperty, 0d);
+
+
+
+            var projects = new BindingExtension();
+            projects.Path = "Projects";
+            BindingBase projectsBinding = ((IMarkupExtension<BindingBase>)projects).ProvideValue(null);
+            // The project list is filled from Projects the same way as the parent projects list.
+            stkProjectHoursHoriz.SetBinding(BindableLayout.ItemsSourceProperty, projectsBinding);
+            var projectTemplate = new DataTemplate(LoadProjectTemplate);
+
+            stkProjectHoursHoriz.SetValue(BindableLayout.ItemTemplateProperty, projectTemplate);
+            gridHoursTotal.Children.Add(stkProjectHoursHoriz);
+
+
+
+
+
+            // Added after the main grid so the details appear below the summary line when the row
+            // is expanded.
+            stkMainLayout.Children.Add(gridHoursTotal);
+
+            viewCell.View = stkMainLayout;
+
+            return viewCell;
+        });
+    }
+}

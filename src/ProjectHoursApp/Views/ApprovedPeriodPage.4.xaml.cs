@@ -1,0 +1,62 @@
+namespace ProjectHoursApp.Views {
+    using Xamarin.Forms;
+    using Xamarin.Forms.Xaml;
+    
+    
+    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\ApprovedPeriodPage.xaml")]
+    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+    public partial class ApprovedPeriodPage : global::Xamarin.Forms.ContentPage {
+        
+        private void InitializeComponent() {
+            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(ApprovedPeriodPage));
+        }
+
+        /// <summary>
+        /// Builds the row for one project: a bold header with the name on the left and the total on
+        /// the right, then its sub-projects stacked below. Binding paths are strings, so a renamed
+        /// property shows blank instead of failing.
+        /// </summary>
+        private DataTemplate CreateProjectTemplate() {
+            return new DataTemplate(() => {
+                var nameLabel = new Label {
+                    HorizontalOptions = LayoutOptions.Start,
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                    FontAttributes = FontAttributes.Bold
+                };
+                nameLabel.SetBinding(Label.TextProperty, "DecodedName");
+
+                // EndAndExpand lets this label take the leftover width so the total sits at the
+                // right edge. The fixed 50 width keeps totals aligned across rows.
+                var totalLabel = new Label {
+                    HorizontalOptions = LayoutOptions.EndAndExpand,
+                    HorizontalTextAlignment = TextAlignment.End,
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                    FontAttributes = FontAttributes.Bold,
+                    WidthRequest = 50d
+                };
+                totalLabel.SetBinding(Label.TextProperty, "ProjectTotalTime");
+
+                var header = new StackLayout {
+                    Orientation = StackOrientation.Horizontal
+                };
+                header.Children.Add(nameLabel);
+                header.Children.Add(totalLabel);
+
+                var subProjects = new StackLayout {
+                    Orientation = StackOrientation.Vertical
+                };
+                // BindableLayout creates one child per item with no scrolling or virtualization,
+                // so every sub-project is built at once.
+                subProjects.SetBinding(BindableLayout.ItemsSourceProperty, "SubProjects");
+                BindableLayout.SetItemTemplate(subProjects, CreateSubProjectTemplate());
+
+                var container = new StackLayout {
+                    Orientation = StackOrientation.Vertical
+                };
+                container.Children.Add(header);
+                container.Children.Add(subProjects);
+                return container;
+            });
+        }
+    }
+}
