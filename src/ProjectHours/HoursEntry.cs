@@ -1,5 +1,4 @@
 using System;
-using ProjectHours.Extensions;
 using ProjectHours.Services;
 using ProjectHoursApp.Model;
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using ProjectHours.Services;
 using ProjectHours.Security;
-using ProjectHoursApp.SharedApp;
 using ProjectHoursApp.Utilities;
 using System;
 using System.Collections.Generic;

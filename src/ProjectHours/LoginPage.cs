@@ -112,6 +112,8 @@ namespace ProjectHours
                     password,
                     loginButton,
                     forgotPassword,
+                    tryDemoLoginButton,
+                    visitWebsiteButton,
                     new BoxView { HorizontalOptions=LayoutOptions.FillAndExpand }
                 }
 
@@ -133,6 +135,8 @@ namespace ProjectHours
                     password,
                     loginButton,
                     forgotPassword,
+                    tryDemoLoginButton,
+                    visitWebsiteButton,
                     new BoxView { HorizontalOptions=LayoutOptions.FillAndExpand }
                 }
                 };

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using ProjectHours.Services;
-using ProjectHours.Utilities;
 using ProjectHoursApp.Model;
 using ProjectHoursApp.UIComponents;
 using ProjectHoursApp.Utilities;

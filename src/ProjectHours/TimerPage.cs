@@ -6,7 +6,6 @@ using ProjectHoursApp.Model;
 using ProjectHoursApp.UIComponents;
 using ProjectHoursApp2.Models;
 using ProjectHoursApp2.Views;
-using ProjectHoursAppClassLibrary;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,4 @@
 using Xamarin.Forms;
-using ProjectHoursApp.SharedApp;
-using ProjectHoursApp.SharedApp.Services;
 using Microsoft.Extensions.Caching.Memory;
 using System;
 using ProjectHoursApp;

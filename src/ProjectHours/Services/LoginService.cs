@@ -9,7 +9,7 @@ using ProjectHours.Security;
 
 namespace ProjectHours.Services
 {
-    public class LoginService : ServiceBase
+    public class LoginService : ServiceBase, ILoginService
     {
         /// <summary>
         /// Sign-up request. Only the status is reported, so validation messages from the server are

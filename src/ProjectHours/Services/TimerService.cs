@@ -12,7 +12,7 @@ namespace ProjectHours.Services
     /// Timer calls block on .Result. Apart from StartTimer, a non-success status throws an
     /// Exception that carries the response body.
     /// </summary>
-    public class TimerService : ServiceBase
+    public class TimerService : ServiceBase, ITimerService
     {
         public bool StartTimer(Timer timer)
         {

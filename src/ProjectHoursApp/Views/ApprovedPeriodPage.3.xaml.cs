@@ -152,7 +152,7 @@ namespace ProjectHoursApp.Views
             BindingBase expandStateBinding = ((IMarkupExtension<BindingBase>)expandState).ProvideValue(null);
             gridHoursTotal.SetBinding(VisualElement.IsVisibleProperty, (BindingBase)expandStateBinding);
 
-            gridHoursTotal.SetValue(VisualElement.VerticalOptionsProperty, LayoutOptions.End);
+            gridHoursTotal.SetValue(View.VerticalOptionsProperty, LayoutOptions.End);
 
             var colDef = new ColumnDefinition();
             // One column only; both project lists go into column 0 of it.

@@ -3,14 +3,8 @@ namespace ProjectHoursApp.Views {
     using Xamarin.Forms.Xaml;
     
     
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\ApprovedPeriodPage.xaml")]
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class ApprovedPeriodPage : global::Xamarin.Forms.ContentPage {
         
-        private void InitializeComponent() {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(ApprovedPeriodPage));
-        }
-
         /// <summary>
         /// Builds the row for one project: a bold header with the name on the left and the total on
         /// the right, then its sub-projects stacked below. Binding paths are strings, so a renamed
@@ -58,5 +52,11 @@ namespace ProjectHoursApp.Views {
                 return container;
             });
         }
+
+        // Parent-project rows (.3): the view of CreateProjectTemplate, as a Func<object> for new DataTemplate(...).
+        private object LoadParentProjectTemplate() => CreateProjectTemplate().CreateContent();
+
+        // Sub-project rows of a parent project: name, total and activities (ProjectTemplate.LoadDataTemplate, .5).
+        private DataTemplate CreateSubProjectTemplate() => new DataTemplate(new ApprovalTemplate.GroupTemplate.ProjectTemplate { root = this, parentValues = new object[0] }.LoadDataTemplate);
     }
 }

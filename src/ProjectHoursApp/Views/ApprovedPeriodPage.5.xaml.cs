@@ -11,6 +11,9 @@ namespace ProjectHoursApp.Views
             {
                 internal sealed partial class ProjectTemplate
                 {
+                    internal object[] parentValues;
+                    internal ApprovedPeriodPage root;
+
                     /// <summary>
                     /// Called once per project item through a DataTemplate, so every row gets its
                     /// own view tree. The bindings resolve against that item's BindingContext,
@@ -76,6 +79,8 @@ namespace ProjectHoursApp.Views
                     {
                         internal object[] parentValues;
                         internal ApprovedPeriodPage root;
+
+                        internal object LoadDataTemplate() => CreatePeriodActivityView();
                     }
                 }
             }

@@ -1,8 +1,6 @@
 using Xamarin.Forms;
 using ProjectHoursApp.Services;
 using ProjectHoursApp.Utilities;
-using ProjectHoursApp.ApplicationClasses;
-using ProjectHoursApp.Models;
 
 namespace ProjectHoursApp.Views
 {
@@ -113,6 +111,11 @@ namespace ProjectHoursApp.Views
 
             return layout;
         }
+
+        // Project rows (.3) and their activity rows: the builders above.
+        private object LoadProjectTemplate() => CreateProjectView();
+
+        private static View CreateProjectActivityView() => CreatePeriodActivityView();
 
         #endregion
     }

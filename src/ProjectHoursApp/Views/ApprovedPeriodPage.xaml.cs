@@ -25,6 +25,8 @@ namespace ProjectHoursApp.Views
         public ApprovedPeriodPage(ApprovedPeriodListItem selectedItem)
         {
             InitializeComponent();
+            // Rows are built in code (LoadDataTemplate): tap to expand, highlight and the totals.
+            UsersForApproval.ItemTemplate = LoadDataTemplate();
 
             this.approvedPeriodSelected = selectedItem;
 

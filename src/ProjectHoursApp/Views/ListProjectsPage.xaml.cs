@@ -1,5 +1,4 @@
 using ProjectHours;
-using ProjectHours.Helpers;
 using ProjectHours.Models;
 using ProjectHours.Services;
 using ProjectHoursApp;

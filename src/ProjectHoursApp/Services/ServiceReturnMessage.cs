@@ -1,0 +1,8 @@
+namespace ProjectHoursApp.Services
+{
+    public class ServiceReturnMessage
+    {
+        public bool Success { get; set; }
+        public string Message { get; set; }
+    }
+}
