@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -78,12 +77,6 @@ namespace ProjectHours.Phone
             DependencyService.RegisterSingleton<ILocale>(new PhoneLocale());
 
             MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, OnAlert);
-
-            TaskScheduler.UnobservedTaskException += (sender, e) =>
-            {
-                e.SetObserved();
-                Report(e.Exception);
-            };
 
             UseHandlerContext();
         }

@@ -51,8 +51,7 @@ namespace ProjectHours.Phone
         {
             switch (size)
             {
-                case NamedSize.Default:
-                    return typeof(Button).IsAssignableFrom(targetElementType) ? 14 : 14;
+                case NamedSize.Default: return 14;
                 case NamedSize.Micro: return 10;
                 case NamedSize.Small: return 14;
                 case NamedSize.Medium: return 18;
