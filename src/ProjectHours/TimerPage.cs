@@ -708,8 +708,10 @@ namespace ProjectHours
                         Progress = progressLabel.Text
                     };
 
-                    string timeEntryMode = (string)Xamarin.Forms.Application.Current.Properties["TimeEntryMode"];
-                    if (timeEntryMode == "EnterBeginTimeEndTime")
+                    // The mode is stored only once the hour-entry or settings page has been
+                    // opened; until then it is hours-and-minutes, as those pages read it.
+                    Xamarin.Forms.Application.Current.Properties.TryGetValue("TimeEntryMode", out object timeEntryMode);
+                    if ((string)timeEntryMode == "EnterBeginTimeEndTime")
                     {
                         timer.StoreStartEndTime = true;
                     }

@@ -1,0 +1,155 @@
+using System;
+using System.Linq;
+using ProjectHours.Phone;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ProjectHours.Tests
+{
+    public class TimerTests
+    {
+        private static readonly Guid AdminId = Guid.Parse("10000000-0000-0000-0000-000000000001");
+        private static readonly Guid WebsiteId = Guid.Parse("1a000000-0000-0000-0000-000000000001");
+        private static readonly Guid DesignId = Guid.Parse("1b000000-0000-0000-0000-000000000001");
+        private static readonly Guid NormalRateId = Guid.Parse("1c000000-0000-0000-0000-000000000001");
+
+        [Fact]
+        public void StartPauseContinueStopAndSaveBooksHoursForTimersProjectAndActivity()
+        {
+            using var app = new TestApp();
+            app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
+            TestApp.ButtonOf(app.Shown, "Timer").SendClicked();
+            var page = Assert.IsType<TimerPage>(app.Shown);
+            var pickers = TestApp.FindAll<Picker>(page).ToList();
+            Select(pickers[0], "Website redesign");
+            Select(pickers[1], "Design");
+            Select(pickers[2], "Normal");
+
+            TapImage(page, "play.png");
+            var timer = Assert.Single(app.Server.Store.Timers);
+            Assert.Equal((WebsiteId, DesignId, NormalRateId), (timer.ProjectId, timer.ActivityId.Value, timer.HourlyRateId.Value));
+            Assert.Equal(L10n.Localize("Running"), StateText(page));
+
+            TapImage(page, "pause.png");
+            Assert.Equal(Backend.TimerState.Paused, timer.State);
+            Assert.Equal(L10n.Localize("Paused"), StateText(page));
+
+            TapImage(page, "play.png");
+            Assert.Equal(Backend.TimerState.Running, timer.State);
+            Assert.Equal(2, timer.TimerIntervals.Count);
+
+            TapImage(page, "stop.png");
+            var save = Assert.IsType<TimerSavePage>(app.Modal);
+            TestApp.Find<Entry>(save).Text = "Timed design";
+            TestApp.Find<Switch>(save).IsToggled = true;
+            TestApp.ButtonOf(save, "SaveButton").SendClicked();
+
+            TestApp.AssertNoHandlerExceptions();
+            Assert.Empty(app.Server.Store.Timers);
+            var entry = Assert.Single(app.Server.Store.HoursEntries, h => h.Comment == "Timed design");
+            Assert.Equal((AdminId.ToString(), WebsiteId, DesignId, NormalRateId, true, DateTime.Today),
+                (entry.ApplicationUserId, entry.ProjectId, entry.ActivityId.Value, entry.HourlyRateId.Value, entry.Travel, entry.Date));
+            Assert.Null(app.Modal);
+            Assert.IsType<ListHoursPage>(app.Shown);
+        }
+
+        [Fact]
+        public void CancelFromMenuAfterConfirmRemovesTimer()
+        {
+            using var app = new TestApp();
+            app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
+            app.ChooseMenu("Timer");
+            var page = Assert.IsType<TimerPage>(app.Shown);
+            Select(TestApp.Find<Picker>(page), "Office move");
+            TapImage(page, "play.png");
+            Assert.Single(app.Server.Store.Timers);
+
+            TapImage(page, "delete.png");
+
+            TestApp.AssertNoHandlerExceptions();
+            Assert.Equal(L10n.Localize("CancelTimerConfirm"), TestApp.Alerts.Last().Message);
+            Assert.Empty(app.Server.Store.Timers);
+            Assert.DoesNotContain(app.Server.Store.HoursEntries, h => h.ApplicationUserId == AdminId.ToString());
+            Assert.IsType<ListHoursPage>(app.Shown);
+        }
+
+        [Fact]
+        public void TimerButtonWhenTodayIsInApprovedPeriodShowsAlertAndNoTimerPage()
+        {
+            using var app = new TestApp();
+            app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
+            var hours = app.Shown;
+            app.Server.Store.ApprovedPeriods.Add(new Backend.ApprovedPeriod
+            {
+                Id = Guid.NewGuid(),
+                OrganisationId = Guid.Parse("11111111-1111-1111-1111-111111111111"),
+                StartDate = DateTime.Today.AddDays(-1),
+                EndDate = DateTime.Today.AddDays(1),
+                ApprovedUserIds = { AdminId },
+            });
+
+            TestApp.ButtonOf(hours, "Timer").SendClicked();
+
+            TestApp.AssertNoHandlerExceptions();
+            Assert.Equal(L10n.Localize("CannotStartTimerTodayIsInApprovedPeriod"), Assert.Single(TestApp.Alerts).Message);
+            Assert.Same(hours, app.Shown);
+        }
+
+        /// <summary>
+        /// A running timer is shown with the progress the server reports ("hh:mm:ss" as a JSON
+        /// string); a timer whose interval starts in the future has a negative progress, which the
+        /// page must ignore rather than show.
+        /// </summary>
+        [Theory]
+        [InlineData(-2, "02:00:")]
+        [InlineData(2, null)]
+        public void RunningTimerPageShowsServerProgressIgnoringNegativeOne(int startInHours, string expectedStart)
+        {
+            using var app = new TestApp();
+            app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
+            var timerId = Guid.NewGuid();
+            app.Server.Store.Timers.Add(new Backend.Timer
+            {
+                Id = timerId,
+                ApplicationUserId = AdminId.ToString(),
+                ProjectId = WebsiteId,
+                State = Backend.TimerState.Running,
+                TimerIntervals = { new Backend.TimerInterval { Id = Guid.NewGuid(), TimerId = timerId, StartTime = DateTime.Now.AddHours(startInHours) } },
+            });
+
+            app.ChooseMenu("Timer");
+
+            TestApp.AssertNoHandlerExceptions();
+            var page = Assert.IsType<TimerPage>(app.Shown);
+            Assert.Equal(L10n.Localize("Running"), StateText(page));
+            var text = TestApp.Find<Label>(page, l => l.Scale == 4 && l.Text != L10n.Localize("Timer")).Text;
+            if (expectedStart != null)
+            {
+                Assert.StartsWith(expectedStart, text);
+            }
+            else
+            {
+                Assert.DoesNotContain("-", text);
+            }
+        }
+
+        private static void Select(Picker picker, string item)
+        {
+            picker.SelectedIndex = picker.Items.IndexOf(item);
+            Assert.NotEqual(-1, picker.SelectedIndex);
+        }
+
+        private static void TapImage(Page page, string file)
+        {
+            var image = TestApp.FindAll<Image>(page).Last(i => ((FileImageSource)i.Source).File == file);
+            foreach (var tap in image.GestureRecognizers.OfType<TapGestureRecognizer>())
+            {
+                tap.SendTapped(image);
+            }
+        }
+
+        /// <summary>The label under the progress that shows Running or Paused.</summary>
+        private static string StateText(Page page) =>
+            TestApp.FindAll<Label>(page).Select(l => l.Text).FirstOrDefault(t => t == L10n.Localize("Running") || t == L10n.Localize("Paused"));
+    }
+}
