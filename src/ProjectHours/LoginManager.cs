@@ -249,7 +249,7 @@ namespace ProjectHours
                 //so it cannot lead to an endless loop
                 if (retryIfRefreshTokenIsInvalid)
                 {
-                    GetRefreshToken();
+                    ProjectHours.Security.SecureStorageAccountStore.SaveRefreshTokensAsync(GetRefreshToken());
                     // The second attempt passes false, so it cannot recurse again.
                     tokenInfo = GetAccessToken(false);
                     //The response should now have the AccessToken so if it has not there must be
@@ -335,7 +335,7 @@ namespace ProjectHours
         }
 
         /// <summary>
-        /// Fetches the profile again and overwrites the stored account without the password. Logs
+        /// Fetches the profile again and overwrites the stored account, keeping its password. Logs
         /// off when two-factor is on and the token is missing or rejected.
         /// </summary>
         public void RefreshUserDetailsExceptPasswordAndCheckIfTwoFactorAuthHasBeenEnabled()
@@ -354,6 +354,7 @@ namespace ProjectHours
                 SecureStorageAccountStore.SaveAccountAsync(new AccountInfo
                 {
                     UserName = userInfo.Email,
+                    Password = Password,
                     Role = userInfo.Role,
                     Organisation = userInfo.Organisation,
                     HourlyRatesEnabled = userInfo.HourlyRatesEnabled,
