@@ -335,7 +335,7 @@ namespace ProjectHours
         }
 
         /// <summary>
-        /// Fetches the profile again and overwrites the stored account, keeping its password. Logs
+        /// Fetches the profile again and overwrites the stored account without the password. Logs
         /// off when two-factor is on and the token is missing or rejected.
         /// </summary>
         public void RefreshUserDetailsExceptPasswordAndCheckIfTwoFactorAuthHasBeenEnabled()
@@ -354,7 +354,6 @@ namespace ProjectHours
                 SecureStorageAccountStore.SaveAccountAsync(new AccountInfo
                 {
                     UserName = userInfo.Email,
-                    Password = Password,
                     Role = userInfo.Role,
                     Organisation = userInfo.Organisation,
                     HourlyRatesEnabled = userInfo.HourlyRatesEnabled,

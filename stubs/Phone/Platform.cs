@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -89,7 +90,11 @@ namespace ProjectHours.Phone
         /// </summary>
         public static void UseHandlerContext() => SynchronizationContext.SetSynchronizationContext(Context);
 
-        /// <summary>Forgets the alerts, exceptions and opened addresses recorded so far, and accepts alerts again.</summary>
+        /// <summary>
+        /// Starts afresh as a new launch of the app does: forgets the alerts, exceptions and opened
+        /// addresses recorded so far, accepts alerts again, and drops the message subscriptions of
+        /// the pages of earlier runs (Xamarin.Forms offers that only internally).
+        /// </summary>
         public static void Reset()
         {
             lock (gate)
@@ -99,6 +104,9 @@ namespace ProjectHours.Phone
                 openedUris.Clear();
             }
             AcceptAlerts = true;
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)
+                .Invoke(MessagingCenter.Instance, null);
+            MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, OnAlert);
         }
 
         /// <summary>Runs an action as the phone's main loop would: what it throws is printed and recorded.</summary>

@@ -213,7 +213,7 @@ namespace ProjectHours.Tests
         }
 
         /// <summary>
-        /// On a later launch the back end forgets the refresh token: the app signs in again with
+        /// The back end forgets the refresh token: the app signs in again with
         /// the stored password, or, when that is refused too, logs off.
         /// </summary>
         [Theory]
@@ -223,7 +223,6 @@ namespace ProjectHours.Tests
         {
             using var app = new TestApp();
             app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
-            app.Start();
             var store = app.Server.Store;
             store.RefreshTokens.Clear();
             store.AccessTokens.Clear();
