@@ -382,7 +382,8 @@ internal static class Api
                     Approved = period.ApprovedUserIds.Contains(u.Id),
                     TotalTime = Store.HoursMinutes(entries.Sum(h => h.TotalMinutes)),
                     FormattedContractHours = Store.HoursMinutes((int)Math.Round(u.ContractHours * 60)),
-                    Projects = ProjectTotals(db, entries),
+                    // One of the two: the app draws both lists in the same cell of the row.
+                    Projects = subprojects ? new List<object>() : ProjectTotals(db, entries),
                     ParentProjects = subprojects
                         ? ByName(entries.GroupBy(h => h.ParentProjectId ?? h.ProjectId), g => db.FindProject(g.Key)?.Name)
                             .Select(g => (object)new
