@@ -140,9 +140,9 @@ namespace ProjectHours
 
         private void toggleApprovedPeriodWarning()
         {
-            // The approved-period check always uses the logged-in user's id from the stored
-            // properties, not the userId field, even when another user's hours are shown.
-            string userId = (string)Application.Current.Properties["UserId"];
+            // The approved-period check is for the user whose hours are shown: the userId field,
+            // or the logged-in user before GetHourEntries has filled it in.
+            string userId = String.IsNullOrEmpty(this.userId) ? (string)Application.Current.Properties["UserId"] : this.userId;
             HoursEntryService hoursEntryService = new HoursEntryService();
 
             // A locked date disables every editing action, including the timer; an unlocked date
