@@ -662,12 +662,15 @@ namespace ProjectHours
         {
             // Create new time entry
             DateTime date = new DateTime(datePicker.Date.Year, datePicker.Date.Month, datePicker.Date.Day,0,0,0,0);
+            TimeSpan hoursWorked = endTime - startTime;
 
             HoursEntry newHourEntry = new HoursEntry
             {
                 Date = date,
                 StartTime = date.Add(startTime),
                 EndTime = date.Add(endTime),
+                Hours = hoursWorked.Hours,
+                Minutes = hoursWorked.Minutes,
                 ProjectId = projectId,
                 ParentProjectId = GetSelectedParentProjectId(),
                 ActivityId = GetSelectedActivityId(),

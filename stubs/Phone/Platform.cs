@@ -23,7 +23,8 @@ namespace ProjectHours.Phone
         private static readonly List<Alert> alerts = new List<Alert>();
         private static readonly List<Exception> exceptions = new List<Exception>();
         private static readonly List<Uri> openedUris = new List<Uri>();
-        private static readonly HashSet<Application> attached = new HashSet<Application>();
+        // Weak, so that the apps of earlier runs, and their pages, can be collected.
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Application, object> attached = new System.Runtime.CompilerServices.ConditionalWeakTable<Application, object>();
         private static bool installed;
 
         /// <summary>The store behind Application.Properties (kept for the process).</summary>
@@ -149,7 +150,7 @@ namespace ProjectHours.Phone
         {
             lock (gate)
             {
-                if (!attached.Add(app)) return;
+                if (!attached.TryAdd(app, null)) return;
             }
             app.DescendantAdded += (sender, e) => Show(e.Element);
             app.ModalPushing += (sender, e) => Show(e.Modal);
