@@ -67,6 +67,7 @@ namespace ProjectHours.Tests
             bool bouw = rule == "overlap where allowed";
             if (bouw) SetTimes(store, Jan13Entry, 8, 16);
             else SetTimes(store, Feb3Entry, 12, 14); // the new entry's default times are 09:00-12:00
+            if (rule == "adjacent times") store.HoursEntries.Add(Copy(store, Feb3Entry, 7, 9));
             var page = LogIn(app, bouw ? TestApp.BouwUserEmail : TestApp.UserEmail, TestApp.UserPassword);
             Application.Current.Properties["TimeEntryMode"] = "EnterBeginTimeEndTime";
             DatePicker(page).Date = bouw ? Jan13 : Feb3;
@@ -82,7 +83,7 @@ namespace ProjectHours.Tests
             Assert.Empty(TestApp.Alerts);
             Assert.Empty(app.App.MainPage.Navigation.ModalStack);
             var onDay = store.HoursEntries.Where(h => h.Date == (bouw ? Jan13 : Feb3)).ToList();
-            Assert.Equal(rule == "own times on update" ? 1 : 2, onDay.Count);
+            Assert.Equal(rule == "own times on update" ? 1 : rule == "adjacent times" ? 3 : 2, onDay.Count);
             Assert.Single(onDay, h => h.Comment?.Length == 140);
         }
 
@@ -134,6 +135,14 @@ namespace ProjectHours.Tests
         {
             var entry = store.HoursEntries.Single(h => h.Id == id);
             (entry.StartTime, entry.EndTime) = (entry.Date.AddHours(startHour), entry.Date.AddHours(endHour));
+        }
+
+        private static Backend.HoursEntry Copy(Backend.Store store, Guid id, int startHour, int endHour)
+        {
+            var copy = store.HoursEntries.Single(h => h.Id == id).Copy();
+            copy.Id = Guid.NewGuid();
+            (copy.StartTime, copy.EndTime) = (copy.Date.AddHours(startHour), copy.Date.AddHours(endHour));
+            return copy;
         }
 
         private static HourEntryPage OpenUpdate(TestApp app, ListHoursPage page)

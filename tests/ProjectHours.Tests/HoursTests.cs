@@ -143,30 +143,33 @@ namespace ProjectHours.Tests
             Assert.Equal(("Website redesign", "Development", "5", "45"), ((string)p.Project.SelectedItem, (string)p.Activity.SelectedItem, (string)p.Hours.SelectedItem, (string)p.Minutes.SelectedItem));
             p.Project.SelectedItem = "Office move";
             p.Hours.SelectedItem = "6";
+            p.Minutes.SelectedItem = "10";
             Save(entry);
 
             TestApp.AssertNoHandlerExceptions();
             var stored = app.Server.Store.HoursEntries.Single(h => h.Id == Guid.Parse("1f000000-0000-0000-0000-000000000005"));
-            Assert.Equal((OfficeMove, 6, 45), (stored.ProjectId, stored.Hours.Value, stored.Minutes.Value));
+            Assert.Equal((OfficeMove, 6, 10), (stored.ProjectId, stored.Hours.Value, stored.Minutes.Value));
             Assert.Equal("Office move", Listed(page).Single().ProjectName);
-            Assert.Equal("06:45", Total(page));
+            Assert.Equal("06:10", Total(page));
         }
 
-        [Fact]
-        public void DeleteHoursAfterConfirming()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void DeleteHoursOnlyWhenConfirmed(bool confirm)
         {
             using var app = new TestApp();
             var page = LogIn(app, TestApp.UserEmail, TestApp.UserPassword);
             DatePicker(page).Date = new DateTime(2025, 2, 3);
             TestApp.Tap(Find<ListView>(page), Listed(page).Single());
+            ProjectHours.Phone.Platform.AcceptAlerts = confirm;
 
             TestApp.ButtonOf(page, "DeleteButton").SendClicked();
 
             TestApp.AssertNoHandlerExceptions();
             Assert.Equal(L10n.Localize("DeleteConfirm"), TestApp.Alerts.Last().Message);
-            Assert.DoesNotContain(app.Server.Store.HoursEntries, h => h.Id == Guid.Parse("1f000000-0000-0000-0000-000000000005"));
-            Assert.Empty(Listed(page));
-            Assert.Equal("00:00", Total(page));
+            Assert.Equal(confirm, !app.Server.Store.HoursEntries.Any(h => h.Id == Guid.Parse("1f000000-0000-0000-0000-000000000005")));
+            Assert.Equal(confirm ? "00:00" : "05:45", Total(page));
         }
 
         // ---- helpers -----------------------------------------------------------------------
