@@ -24,8 +24,7 @@ namespace ProjectHours.Phone
         private static readonly List<Alert> alerts = new List<Alert>();
         private static readonly List<Exception> exceptions = new List<Exception>();
         private static readonly List<Uri> openedUris = new List<Uri>();
-        // Weak, so that the apps of earlier runs, and their pages, can be collected.
-        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Application, object> attached = new System.Runtime.CompilerServices.ConditionalWeakTable<Application, object>();
+        private static readonly HashSet<Application> attached = new HashSet<Application>();
         private static bool installed;
 
         /// <summary>The store behind Application.Properties (kept for the process).</summary>
@@ -158,7 +157,7 @@ namespace ProjectHours.Phone
         {
             lock (gate)
             {
-                if (!attached.TryAdd(app, null)) return;
+                if (!attached.Add(app)) return;
             }
             app.DescendantAdded += (sender, e) => Show(e.Element);
             app.ModalPushing += (sender, e) => Show(e.Modal);

@@ -174,12 +174,9 @@ namespace ProjectHours.Tests
 
         // ---- helpers -----------------------------------------------------------------------
 
-        /// <summary>Logs in and lets go of the pages of earlier tests, which still listen for "popped".</summary>
         internal static ListHoursPage LogIn(TestApp app, string email, string password)
         {
             app.StartLoggedIn(email, password);
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
             return (ListHoursPage)app.Shown;
         }
 
