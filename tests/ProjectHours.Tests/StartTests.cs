@@ -15,6 +15,25 @@ namespace ProjectHours.Tests
 
             Assert.IsType<LandingPage>(app.Shown);
             Assert.Equal(new[] { "Home", "Login", "TryOut" }.Select(L10n.Localize), app.MenuTitles);
+
+            TestApp.ButtonOf(app.Shown, "Login").SendClicked();
+
+            Assert.IsType<LoginPage>(app.Shown);
+            Assert.Equal(L10n.Localize("Login"), ((MasterPageItem)app.MenuList.SelectedItem).Title);
+        }
+
+        [Theory]
+        [InlineData(TestApp.UserEmail, new[] { "Hours", "Materials", "Timer", "Reports", "Settings", "LogOff" })]
+        [InlineData(TestApp.ApproverEmail, new[] { "Hours", "Materials", "Timer", "ApproveHours", "Reports", "Settings", "LogOff" })]
+        [InlineData(TestApp.BouwUserEmail, new[] { "Hours", "Materials", "Reports", "Settings", "LogOff" })]
+        public void MenuFollowsRoleTimerSettingAndApprovalGroup(string email, string[] menuKeys)
+        {
+            using var app = new TestApp();
+            var password = app.Server.Store.FindUserByEmail(email).Password;
+            app.StartLoggedIn(email, password);
+
+            Assert.Equal(menuKeys.Select(L10n.Localize), app.MenuTitles);
+            Assert.Equal(L10n.Localize("Hours"), ((MasterPageItem)app.MenuList.SelectedItem).Title);
         }
 
         [Fact]
