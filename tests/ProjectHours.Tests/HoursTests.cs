@@ -172,6 +172,30 @@ namespace ProjectHours.Tests
             Assert.Equal(confirm ? "00:00" : "05:45", Total(page));
         }
 
+        [Fact]
+        public void AfterLogOffAndLogInAsAnotherUserHoursAreAddedAndShown()
+        {
+            using var app = new TestApp();
+            var earlier = LogIn(app, TestApp.AdminEmail, TestApp.AdminPassword);
+            DatePicker(earlier).Date = Jan6;
+            app.ChooseMenu("LogOff");
+            app.LogIn(TestApp.BouwUserEmail, TestApp.UserPassword);
+            var page = (ListHoursPage)app.Shown;
+            DatePicker(page).Date = new DateTime(2025, 1, 16);
+
+            var entry = OpenAdd(app, page);
+            var p = Pickers(entry);
+            p.Parent.SelectedItem = "Housing Amstel";
+            p.Project.SelectedItem = "Block B";
+            p.Hours.SelectedItem = "3";
+            Save(entry);
+
+            TestApp.AssertNoHandlerExceptions();
+            Assert.Equal("Block B", Assert.Single(Listed(page)).ProjectName);
+            Assert.Equal("03:00", Total(page));
+            GC.KeepAlive(earlier); // the earlier session's page is not collected yet, as on a phone
+        }
+
         // ---- helpers -----------------------------------------------------------------------
 
         internal static ListHoursPage LogIn(TestApp app, string email, string password)

@@ -54,6 +54,13 @@ namespace ProjectHours.Tests
         public App StartLoggedIn(string email, string password)
         {
             Start();
+            LogIn(email, password);
+            return App;
+        }
+
+        /// <summary>Logs in through the login page chosen from the menu.</summary>
+        public void LogIn(string email, string password)
+        {
             ChooseMenu("Login");
             var login = Shown;
             var entries = FindAll<Entry>(login).ToList();
@@ -61,7 +68,6 @@ namespace ProjectHours.Tests
             entries[1].Text = password;
             ButtonOf(login, "Login").SendClicked();
             AssertNoHandlerExceptions();
-            return App;
         }
 
         public MainPage Main => (MainPage)App.MainPage;

@@ -35,8 +35,7 @@ namespace ProjectHoursApp.Views
             GetUsersForApproval();
 
             // Reloads users whenever a ListHoursPage sends "popped", so totals reflect hours
-            // edited there. The subscription is never removed, so the handler stays registered
-            // after this page closes.
+            // edited there. MainPage removes the subscription when this modal page closes.
             MessagingCenter.Subscribe<ListHoursPage>(this, "popped", (ListHoursPage sender)
                  => { RefreshList(sender); });
         }

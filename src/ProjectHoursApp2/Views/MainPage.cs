@@ -48,6 +48,44 @@ namespace ProjectHoursApp2.Views
                 Detail = new NavigationPage(new LandingPage());
                 ResetMenu(MenuItemType.Home);
             }
+
+            // Registered once per app, however many main pages a launch creates.
+            Application.Current.ModalPopped -= Application_ModalPopped;
+            Application.Current.ModalPopped += Application_ModalPopped;
+        }
+
+        protected override void OnPropertyChanging(string propertyName = null)
+        {
+            base.OnPropertyChanging(propertyName);
+            if (propertyName == nameof(Detail) && Detail != null)
+            {
+                StopAnsweringPopped(Detail);
+            }
+        }
+
+        private static void Application_ModalPopped(object sender, ModalPoppedEventArgs e)
+        {
+            StopAnsweringPopped(e.Modal);
+        }
+
+        /// <summary>
+        /// A page that is gone, or the pages of its NavigationPage, stop answering "popped";
+        /// until the runtime collects them they would otherwise reload their data with a later
+        /// session's token.
+        /// </summary>
+        private static void StopAnsweringPopped(Page page)
+        {
+            IEnumerable<Page> pages = page is NavigationPage navigationPage ? navigationPage.Navigation.NavigationStack : new[] { page };
+            foreach (var gone in pages)
+            {
+                MessagingCenter.Unsubscribe<HourEntryPage>(gone, "popped");
+                MessagingCenter.Unsubscribe<TimerSavePage>(gone, "popped");
+                MessagingCenter.Unsubscribe<ListHoursPage>(gone, "popped");
+                MessagingCenter.Unsubscribe<MaterialEntryPage>(gone, "popped");
+                MessagingCenter.Unsubscribe<ProjectPage>(gone, "popped");
+                MessagingCenter.Unsubscribe<ListActivitiesPage>(gone, "popped");
+                MessagingCenter.Unsubscribe<ActivityPage>(gone, "popped");
+            }
         }
 
         /// <summary>
