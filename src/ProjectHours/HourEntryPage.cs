@@ -557,6 +557,10 @@ namespace ProjectHours
                 Navigation.PopModalAsync();
                 MessagingCenter.Send(this, "popped");
             }
+            else
+            {
+                DisplayAlert(L10n.Localize("Error"), L10n.Localize("ErrorSavingHours"), "OK");
+            }
 
             return saveHoursEntrySucess;
         }
@@ -580,6 +584,10 @@ namespace ProjectHours
             {
                 Navigation.PopModalAsync();
                 MessagingCenter.Send(this, "popped");
+            }
+            else
+            {
+                DisplayAlert(L10n.Localize("Error"), L10n.Localize("ErrorSavingHours"), "OK");
             }
 
             return saveHoursEntrySucess;
@@ -609,7 +617,7 @@ namespace ProjectHours
             ItemToModify.Comment = commentEntry.Text;
             ItemToModify.EntryCreated = DateTime.Now;
             ItemToModify.TimeZone = TimeZoneInfo.Local.Id;
-            ItemToModify.UtcTimeOffSet = TimeZoneInfo.Local.BaseUtcOffset.Ticks;
+            ItemToModify.UtcTimeOffSet = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Ticks;
         }
 
         private HoursEntry CreateNewHourEntry(string hoursText, string minutesText, Guid projectId)
@@ -630,7 +638,7 @@ namespace ProjectHours
                 ApplicationUserId = userId,
                 Id = Guid.NewGuid(),
                 TimeZone = TimeZoneInfo.Local.Id,
-                UtcTimeOffSet = TimeZoneInfo.Local.BaseUtcOffset.Ticks,
+                UtcTimeOffSet = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Ticks,
             };
 
 
@@ -655,7 +663,7 @@ namespace ProjectHours
             ItemToModify.Comment = commentEntry.Text;
             ItemToModify.EntryCreated = DateTime.Now;
             ItemToModify.TimeZone = TimeZoneInfo.Local.Id;
-            ItemToModify.UtcTimeOffSet = TimeZoneInfo.Local.BaseUtcOffset.Ticks;
+            ItemToModify.UtcTimeOffSet = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Ticks;
         }
 
         private HoursEntry CreateNewHourEntry(TimeSpan startTime, TimeSpan endTime, Guid projectId)
@@ -680,7 +688,7 @@ namespace ProjectHours
                 EntryCreated = DateTime.Now,
                 ApplicationUserId = userId,
                 TimeZone = TimeZoneInfo.Local.Id,
-                UtcTimeOffSet = TimeZoneInfo.Local.BaseUtcOffset.Ticks,
+                UtcTimeOffSet = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Ticks,
                 Id = Guid.NewGuid()
             };
 

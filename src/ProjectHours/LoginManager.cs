@@ -262,9 +262,12 @@ namespace ProjectHours
                 }
             }
             // The whole token response is stored as the refresh info, and its creation time is
-            // reset on every path.
-            ProjectHours.Security.SecureStorageAccountStore.SaveRefreshTokensCreateDateTime(DateTime.Now);
-            ProjectHours.Security.SecureStorageAccountStore.SaveRefreshTokensAsync(tokenInfo);
+            // reset, only when it holds an access token.
+            if (!string.IsNullOrEmpty(tokenInfo.AccessToken))
+            {
+                ProjectHours.Security.SecureStorageAccountStore.SaveRefreshTokensCreateDateTime(DateTime.Now);
+                ProjectHours.Security.SecureStorageAccountStore.SaveRefreshTokensAsync(tokenInfo);
+            }
             //Return the AccessToken.
             return tokenInfo;
         }
@@ -331,11 +334,15 @@ namespace ProjectHours
                 Application.Current.Properties["UserOrganisation"] = userInfo.Organisation;
                 Application.Current.Properties["UserOrganisationId"] = userInfo.OrganisationId;
             }
+            else
+            {
+                SecureStorageAccountStore.RemoveAccount();
+            }
             return loggedIn.Item1;
         }
 
         /// <summary>
-        /// Fetches the profile again and overwrites the stored account without the password. Logs
+        /// Fetches the profile again and overwrites the stored account, keeping its password. Logs
         /// off when two-factor is on and the token is missing or rejected.
         /// </summary>
         public void RefreshUserDetailsExceptPasswordAndCheckIfTwoFactorAuthHasBeenEnabled()
@@ -354,6 +361,7 @@ namespace ProjectHours
                 SecureStorageAccountStore.SaveAccountAsync(new AccountInfo
                 {
                     UserName = userInfo.Email,
+                    Password = Password,
                     Role = userInfo.Role,
                     Organisation = userInfo.Organisation,
                     HourlyRatesEnabled = userInfo.HourlyRatesEnabled,

@@ -64,6 +64,7 @@ namespace ProjectHours
 
             if (!currentMaterial.Active)
             {
+                currentMaterial.Name = System.Net.WebUtility.HtmlDecode(currentMaterial.Name);
                 viewModel.Materials.Add(currentMaterial);
             }
             

@@ -1,7 +1,6 @@
 // Stand-in for the app's back-end service, which this machine cannot have: the /api routes that
 // the app's services call, each answered from the data in the Store. The signed-in user of a
-// request is HttpContext.Items["User"] (set by Server.SignIn). Error bodies are plain text, except
-// on the second-factor routes, whose bodies the app parses as a JSON string.
+// request is HttpContext.Items["User"] (set by Server.SignIn). Error bodies are plain text.
 using System.Globalization;
 
 namespace Backend;
@@ -75,7 +74,7 @@ internal static class Api
         {
             var me = Me(ctx);
             if (!me.TwoFactorEnabled || code?.Trim() != me.TwoFactorCode)
-                return Results.Json("The second-factor code is not valid.", statusCode: 401);
+                return Results.Text("The second-factor code is not valid.", statusCode: 401);
             var token = Server.NewToken();
             db.TwoFactorTokens[token] = me.Id;
             return Results.Ok(token);
@@ -84,7 +83,7 @@ internal static class Api
         api.MapGet("/Login/VerifyTwoAuthCredential/{token}", (string token, HttpContext ctx) =>
             db.TwoFactorTokens.TryGetValue(token, out var owner) && owner == Me(ctx).Id
                 ? Results.Ok(true)
-                : Results.Json("The second-factor token is not valid.", statusCode: 401));
+                : Results.Text("The second-factor token is not valid.", statusCode: 401));
     }
 
     // ---- organisation ----------------------------------------------------------------------
@@ -382,7 +381,7 @@ internal static class Api
                     Approved = period.ApprovedUserIds.Contains(u.Id),
                     TotalTime = Store.HoursMinutes(entries.Sum(h => h.TotalMinutes)),
                     FormattedContractHours = Store.HoursMinutes((int)Math.Round(u.ContractHours * 60)),
-                    // One of the two: the app draws both lists in the same cell of the row.
+                    // One of the two: with sub-projects the parent-project totals, else the project totals.
                     Projects = subprojects ? new List<object>() : ProjectTotals(db, entries),
                     ParentProjects = subprojects
                         ? ByName(entries.GroupBy(h => h.ParentProjectId ?? h.ProjectId), g => db.FindProject(g.Key)?.Name)

@@ -213,7 +213,7 @@ namespace ProjectHours.Tests
         }
 
         /// <summary>
-        /// The back end forgets the refresh token: the app signs in again with
+        /// On a later launch the back end forgets the refresh token: the app signs in again with
         /// the stored password, or, when that is refused too, logs off.
         /// </summary>
         [Theory]
@@ -223,6 +223,7 @@ namespace ProjectHours.Tests
         {
             using var app = new TestApp();
             app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
+            app.Start();
             var store = app.Server.Store;
             store.RefreshTokens.Clear();
             store.AccessTokens.Clear();
@@ -245,6 +246,17 @@ namespace ProjectHours.Tests
                 Assert.True(store.AccessTokens.ContainsKey(StoredAccessToken()));
             }
             TestApp.AssertNoHandlerExceptions();
+        }
+
+        [Fact]
+        public void OrganisationRefusedByTheBackEndIsNull()
+        {
+            using var app = new TestApp();
+            app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
+            app.Server.Store.AccessTokens.Clear();
+            App.MemoryCache.Remove("Organisation");
+
+            Assert.Null(App.Organisation);
         }
 
         private static Page OpenLogin(TestApp app, string email, string password)

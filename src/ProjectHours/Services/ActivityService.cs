@@ -29,13 +29,14 @@ namespace ProjectHours.Services
     {
         /// <summary>
         /// Blocks on .Result. A null body makes the List constructor throw ArgumentNullException.
-        /// The status code is never checked, so an error body reaches the JSON parser.
+        /// An error status gives an empty list.
         /// </summary>
         public List<Activity> GetActivities(string projectId)
         {
             HttpClient httpClient = BuildHttpClient();
             
             var message = httpClient.GetAsync(new Uri(App.ApiUrl + "/Activities/" + projectId)).Result;
+            if (!message.IsSuccessStatusCode) return new List<Activity>();
             var messageText = message.Content.ReadAsStringAsync();
             var activities = JsonConvert.DeserializeObject<Activity[]>(messageText.Result);
             return new List<Activity>(activities);
@@ -49,6 +50,7 @@ namespace ProjectHours.Services
 			HttpClient httpClient = BuildHttpClient();
 
 			var message = httpClient.GetAsync(new Uri(App.ApiUrl + "/Activities2/" + projectId)).Result;
+			if (!message.IsSuccessStatusCode) return new List<Activity2>();
 			var messageText = message.Content.ReadAsStringAsync();
 			var activities = JsonConvert.DeserializeObject<Activity2[]>(messageText.Result);
 			return new List<Activity2>(activities);
@@ -59,6 +61,7 @@ namespace ProjectHours.Services
             HttpClient httpClient = BuildHttpClient();
 
             var message = httpClient.GetAsync(new Uri(App.ApiUrl + "/ActivitiesSubProject/" + projectId)).Result;
+            if (!message.IsSuccessStatusCode) return new List<Activity>();
             var messageText = message.Content.ReadAsStringAsync();
             var activities = JsonConvert.DeserializeObject<Activity[]>(messageText.Result);
             return new List<Activity>(activities);

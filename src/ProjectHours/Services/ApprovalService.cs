@@ -49,10 +49,10 @@ namespace ProjectHours.Services
             HttpClient httpClient = BuildHttpClient();
 
             var message = httpClient.GetAsync(new Uri(App.ApiUrl + "/ApprovedPeriods/" + organisationId)).Result;
+            // A failure status gives an empty list. A null body makes the List constructor throw.
+            if (!message.IsSuccessStatusCode) return new List<ApprovedPeriod>();
             var messageText = message.Content.ReadAsStringAsync();
             var activities = JsonConvert.DeserializeObject<ApprovedPeriod[]>(messageText.Result);
-            // A null body makes the List constructor throw. Failure status codes are not checked
-            // here.
             return new List<ApprovedPeriod>(activities);
         }
 
@@ -63,6 +63,7 @@ namespace ProjectHours.Services
             HttpClient httpClient = BuildHttpClient();
 
             var message = httpClient.GetAsync(new Uri(App.ApiUrl + "/GetUsersForApproval/" + approvalPeriodId)).Result;
+            if (!message.IsSuccessStatusCode) return new List<User>();
             var messageText = message.Content.ReadAsStringAsync();
             var users = JsonConvert.DeserializeObject<User[]>(messageText.Result);
             return new List<User>(users);

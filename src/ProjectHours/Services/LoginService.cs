@@ -32,8 +32,8 @@ namespace ProjectHours.Services
         }
 
         /// <summary>
-        /// The token is deserialised before the status check, so an error body that is not a JSON
-        /// string throws here rather than returning false.
+        /// The token is deserialised only after a success status, so an error body of any form
+        /// returns false.
         /// </summary>
         public async Task<bool> VerifyTwoFactorCode(string code)
         {
@@ -48,10 +48,9 @@ namespace ProjectHours.Services
             var message = httpClient.GetAsync(uri).Result;
             var messageText = message.Content.ReadAsStringAsync();
 
-            string token = JsonConvert.DeserializeObject<string>(messageText.Result);
-          
             if (message.IsSuccessStatusCode)
             {
+                string token = JsonConvert.DeserializeObject<string>(messageText.Result);
                 // The two-factor token is stored only after a success status.
                 await SecureStorageAccountStore.SaveTwoFactorToken(token);
                 return true;

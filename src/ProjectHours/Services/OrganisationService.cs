@@ -9,8 +9,7 @@ namespace ProjectHours.Services
 	public class OrganisationService: ServiceBase
 	{
 		/// <summary>
-		/// Returns null when no organisation id is stored. A failed request falls through to
-		/// deserialising the error body.
+		/// Returns null when no organisation id is stored or the request fails.
 		/// </summary>
 		public Organisation GetOrganisation()
 		{
@@ -22,7 +21,7 @@ namespace ProjectHours.Services
 
                 var message = httpClient.GetAsync(new Uri(App.ApiUrl + "/Organisation/" + organisationId)).Result;
                 var messageText = message.Content.ReadAsStringAsync();
-                Organisation organisation = JsonConvert.DeserializeObject<Organisation>(messageText.Result);
+                Organisation organisation = message.IsSuccessStatusCode ? JsonConvert.DeserializeObject<Organisation>(messageText.Result) : null;
                 return organisation;
             }
             else

@@ -30,11 +30,10 @@ namespace ProjectHours.Services
             var response = client.GetAsync(new Uri(uri)).Result;
             var task = response.Content.ReadAsStringAsync();
             var responseJason = task.Result;
-            // A body of "null" deserializes to null, and the List constructor then throws
-            // ArgumentNullException.
+            // A body of "null" deserializes to null, which gives an empty list.
             var messages = JsonConvert.DeserializeObject<Project[]>(responseJason);
              
-            return new List<Project>(messages);
+            return new List<Project>(messages ?? new Project[0]);
         }
 
         public List<ProjectHours.Models.Project2> GetProjects2()
@@ -49,11 +48,9 @@ namespace ProjectHours.Services
             var task = response.Content.ReadAsStringAsync();
             var responseJason = task.Result;
             var messages = JsonConvert.DeserializeObject<ProjectHours.Models.Project2[]>(responseJason);
-            var projects = new List<ProjectHours.Models.Project2>(messages);
+            var projects = new List<ProjectHours.Models.Project2>(messages ?? new ProjectHours.Models.Project2[0]);
 
 
-            // This check comes too late to help, because the List constructor above already threw
-            // on null.
             if(messages != null){
                 foreach(var project in projects){
                     // Lists of zero or one activity are left as they are, since sorting cannot
