@@ -155,11 +155,17 @@ namespace ProjectHoursApp.Views
             gridHoursTotal.SetValue(View.VerticalOptionsProperty, LayoutOptions.End);
 
             var colDef = new ColumnDefinition();
-            // One column only; both project lists go into column 0 of it.
+            // One column; the parent projects list takes row 0 and the projects list row 1, so a
+            // user with both shows them one below the other. No row spacing, so an empty list adds
+            // no gap.
             gridHoursTotal.ColumnDefinitions.Add(colDef);
+            gridHoursTotal.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            gridHoursTotal.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            gridHoursTotal.RowSpacing = 0;
 
             var stkProjectHoursHorizOuter = new StackLayout();
             stkProjectHoursHorizOuter.SetValue(Grid.ColumnProperty, 0);
+            stkProjectHoursHorizOuter.SetValue(Grid.RowProperty, 0);
             // Zero spacing keeps the generated project rows packed together.
             stkProjectHoursHorizOuter.SetValue(StackLayout.SpacingProperty, 0d);
 
@@ -175,9 +181,9 @@ namespace ProjectHoursApp.Views
             gridHoursTotal.Children.Add(stkProjectHoursHorizOuter);
 
             var stkProjectHoursHoriz = new StackLayout();
-            // This list also sits in column 0 of the same single-column grid as the parent
-            // projects list.
+            // Below the parent projects list, in row 1 of the same single-column grid.
             stkProjectHoursHoriz.SetValue(Grid.ColumnProperty, 0);
+            stkProjectHoursHoriz.SetValue(Grid.RowProperty, 1);
             stkProjectHoursHoriz.SetValue(StackLayout.SpacingProperty, 0d);
 
 

@@ -154,6 +154,11 @@ namespace ProjectHoursApp.Views
         private void TapGestureRecognizer_Tapped(object sender, EventArgs e)
         {
             var selectedItem = ((ProjectListItem)Projects.SelectedItem);
+            // Nothing to expand or collapse without a selected project.
+            if (selectedItem == null)
+            {
+                return;
+            }
             // Tapping the already expanded project reloads the whole list, so every item comes
             // back with IsSelected false and the list has no selection; the fresh items are what
             // collapse it, and the stale reference is dropped.
