@@ -62,8 +62,8 @@ namespace ProjectHoursApp.Views
             ApprovalService approvalService = new ApprovalService();
             List<ApprovedPeriod> approvedPeriods = approvalService.GetApprovedPeriods();
 
-            // On a null result (the service failed) the ItemsSource is left as it was; an empty
-            // result empties the list, so no period from an earlier load stays to be opened.
+            // On a null result the ItemsSource is left as it was; an empty result (also from a
+            // failed request) empties the list, so no period from an earlier load stays to be opened.
             if (approvedPeriods != null && approvedPeriods.Count > 0)
             {
                 IOrderedEnumerable<ApprovedPeriodListItem> results = approvedPeriods.Select(ap => new ApprovedPeriodListItem
