@@ -49,6 +49,9 @@ namespace ProjectHours
 
         private TimeSpan TimerTimeElapsed;
 
+        // The token of the one tick callback that may run; null while none runs.
+        private object ticker;
+
         private Button iOSBackButton;
         private Button backButton;
 
@@ -64,6 +67,25 @@ namespace ProjectHours
             }
 
             SetupPageUI();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            // Resumes the counter stopped when the page disappeared, from the server's progress.
+            if (ticker == null)
+            {
+                StartUpdatingProgressLabel(false);
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+
+            // Ends the tick callback, so it does not keep a page that is gone alive.
+            ticker = null;
         }
 
         private List<HourlyRate> hourlyRates;
@@ -243,7 +265,8 @@ namespace ProjectHours
         /// <summary>
         /// Builds the page from the single timer returned by the server. An empty Id means there is
         /// no timer. A paused timer restores the selections without ticking. A running timer also
-        /// restores the selections and starts the live counter.
+        /// restores the selections and starts the live counter. A timer whose project is no longer
+        /// in the project list (inactive) is cancelled, whether paused or running.
         /// </summary>
         private void SetTimerPageStateOnPageInit()
         {
@@ -254,7 +277,7 @@ namespace ProjectHours
             {
                 SetButtonsToInitialState();
             }
-            else if (timer.State == TimerState.Paused)
+            else if (timer.State == TimerState.Paused && projects.Any(p => p.Id == timer.ProjectId))
             {
                 // The project has to be selected first. Selecting it raises SelectedIndexChanged,
                 // which loads that project's activities, and the activity lookup below relies on
@@ -265,7 +288,7 @@ namespace ProjectHours
                 currentTimerId = timer.Id;
                 SetButtonsToPausedState();
             }
-            else if (timer.State == TimerState.Running)
+            else if (timer.State == TimerState.Running || timer.State == TimerState.Paused)
             {
                 var projectService = new ProjectService();
 
@@ -275,14 +298,14 @@ namespace ProjectHours
                 Project2 myproject = allProjects.Where(
                     p => p.Id == timer.ProjectId).First();
 
-                // A running timer on an inactive project is cancelled on the server. CancelTimer
-                // also replaces the detail page, and the recursive call then builds this page
-                // again from the server's state.
+                // A running or paused timer on an inactive project is cancelled on the server.
+                // The detail page is left to the caller that is opening this page, and the
+                // recursive call then builds this page again from the server's state.
                 if (!myproject.Active)
                 {
                     // cancel the timer of an inactive project
                     currentTimerId = timer.Id;
-                    this.CancelTimer();
+                    new TimerService().CancelTimer(currentTimerId);
 
                     // recall 
                     SetTimerPageStateOnPageInit();
@@ -673,7 +696,14 @@ namespace ProjectHours
 
             if (cancelTimer)
             {
-                CancelTimer();
+                try
+                {
+                    CancelTimer();
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert(L10n.Localize("Error"), ex.Message, "OK");
+                }
             }
         }
 
@@ -784,10 +814,9 @@ namespace ProjectHours
                 catch (Exception ex)
                 {
                     DisplayAlert(L10n.Localize("Error"), ex.Message, "OK");
+                    return;
                 }
 
-                // The buttons switch to Paused even when the server call failed. The only sign of
-                // the failure is the alert.
                 SetButtonsToPausedState();
             }
         }
@@ -804,6 +833,7 @@ namespace ProjectHours
                 catch (Exception ex)
                 {
                     DisplayAlert(L10n.Localize("Error"), ex.Message, "OK");
+                    return;
                 }
 
                 // Switching to Running comes before StartUpdatingProgressLabel, because that
@@ -861,7 +891,7 @@ namespace ProjectHours
                 });
 
                 // The id is set before the server call, so it stays in place even when StartTimer
-                // throws. The UI then moves to Running either way.
+                // throws. The UI then stays Finished, so the user can start again.
                 currentTimerId = timer.Id;
                 
                 try
@@ -873,6 +903,7 @@ namespace ProjectHours
                 catch (Exception ex)
                 {
                     DisplayAlert(L10n.Localize("Error"), ex.Message, "OK");
+                    return;
                 }
 
                 SetButtonsToRunningState();
@@ -972,9 +1003,9 @@ namespace ProjectHours
                         // the 25 hours into 1 day and 1 hour.
                         TimerTimeElapsed = new TimeSpan(Convert.ToInt32(mm[0]), Convert.ToInt32(mm[1]), Convert.ToInt32(mm[2]));
                         // Each call to Device.StartTimer registers one more one-second callback.
-                        // All of them write to the same TimerTimeElapsed, so only the state check
-                        // in GetProgress ends them.
-                        Device.StartTimer(new TimeSpan(0, 0, 1), this.GetProgress);
+                        // A new token ends the earlier one, so only one writes TimerTimeElapsed.
+                        var token = ticker = new object();
+                        Device.StartTimer(new TimeSpan(0, 0, 1), () => token == ticker && this.GetProgress());
                     }
                 }
                 else
@@ -983,7 +1014,8 @@ namespace ProjectHours
                     // value the field already holds on this page.
                     progressLabel.Text = "00:00:00";
 
-                    Device.StartTimer(new TimeSpan(0, 0, 1), this.GetProgress);
+                    var token = ticker = new object();
+                    Device.StartTimer(new TimeSpan(0, 0, 1), () => token == ticker && this.GetProgress());
                 }
             }
 
@@ -991,8 +1023,8 @@ namespace ProjectHours
 
         /// <summary>
         /// Tick callback for Device.StartTimer. Returning false ends the repeating timer, so once
-        /// the state leaves Running the timer stops itself, and no handle has to be kept to cancel
-        /// it.
+        /// the state leaves Running the timer stops itself. The callback around it also stops once
+        /// its token is no longer the page's ticker (a newer one started, or the page disappeared).
         /// </summary>
         private bool GetProgress()
         {

@@ -37,8 +37,7 @@ namespace ProjectHours
       
 
         /// <summary>
-        /// This is the normal entry point. The timer must be non-null, because SetupPageUI reads
-        /// its Progress.
+        /// This is the normal entry point. The timer must be non-null, because saving sends it.
         /// </summary>
         public TimerSavePage(Timer timer, string projectName, string activityName, string hourlyRateName)
         {
@@ -78,7 +77,7 @@ namespace ProjectHours
 
             // Scale enlarges the text only when it is rendered. The layout space reserved for the
             // label stays that of unscaled text.
-            progressLabel = new Label() { HorizontalTextAlignment = TextAlignment.Center, Scale = 4, Text = timer.Progress, TextColor = Color.Black };
+            progressLabel = new Label() { HorizontalTextAlignment = TextAlignment.Center, Scale = 4, Text = timer?.Progress, TextColor = Color.Black };
 
             var stackLayout = new StackLayout
             {
@@ -179,8 +178,17 @@ namespace ProjectHours
                 timer.UtcTimeOffSet = System.TimeZoneInfo.Local.BaseUtcOffset.Ticks;
 
                 ITimerService timerService = new TimerService();
-                // The timer is stopped and sent before any navigation starts.
-                timerService.StopTimer(timer);
+                // The timer is stopped and sent before any navigation starts. When that fails the
+                // page stays open with the error, so the user can try again or cancel.
+                try
+                {
+                    timerService.StopTimer(timer);
+                }
+                catch (Exception ex)
+                {
+                    DisplayAlert(L10n.Localize("Error"), ex.Message, "OK");
+                    return;
+                }
                 // PopModalAsync is not awaited, so the detail page is replaced while the modal is
                 // still closing.
                 Navigation.PopModalAsync();

@@ -133,6 +133,68 @@ namespace ProjectHours.Tests
             }
         }
 
+        [Fact]
+        public void PausedTimerOfDeactivatedProjectIsCancelledWhenPageOpens()
+        {
+            using var app = new TestApp();
+            app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
+            var timerId = Guid.NewGuid();
+            app.Server.Store.Timers.Add(new Backend.Timer
+            {
+                Id = timerId,
+                ApplicationUserId = AdminId.ToString(),
+                ProjectId = WebsiteId,
+                State = Backend.TimerState.Paused,
+                TimerIntervals = { new Backend.TimerInterval { Id = Guid.NewGuid(), TimerId = timerId, StartTime = DateTime.Now.AddHours(-1), EndTime = DateTime.Now } },
+            });
+            app.Server.Store.Projects.Single(p => p.Id == WebsiteId).Active = false;
+
+            app.ChooseMenu("Timer");
+
+            TestApp.AssertNoHandlerExceptions();
+            var page = Assert.IsType<TimerPage>(app.Shown);
+            Assert.Null(StateText(page));
+            Assert.Empty(app.Server.Store.Timers);
+        }
+
+        [Fact]
+        public void CancelThatServerRefusesShowsErrorAndKeepsPage()
+        {
+            using var app = new TestApp();
+            app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
+            app.ChooseMenu("Timer");
+            var page = Assert.IsType<TimerPage>(app.Shown);
+            Select(TestApp.Find<Picker>(page), "Office move");
+            TapImage(page, "play.png");
+            app.Server.Store.Timers.Clear();
+
+            TapImage(page, "delete.png");
+
+            TestApp.AssertNoHandlerExceptions();
+            Assert.Equal((L10n.Localize("Error"), "There is no such timer of yours."), (TestApp.Alerts.Last().Title, TestApp.Alerts.Last().Message));
+            Assert.Same(page, app.Shown);
+        }
+
+        [Fact]
+        public void SaveThatServerRefusesShowsErrorAndKeepsSavePage()
+        {
+            using var app = new TestApp();
+            app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
+            app.ChooseMenu("Timer");
+            var page = Assert.IsType<TimerPage>(app.Shown);
+            Select(TestApp.Find<Picker>(page), "Office move");
+            TapImage(page, "play.png");
+            TapImage(page, "stop.png");
+            var save = Assert.IsType<TimerSavePage>(app.Modal);
+            app.Server.Store.Timers.Clear();
+
+            TestApp.ButtonOf(save, "SaveButton").SendClicked();
+
+            TestApp.AssertNoHandlerExceptions();
+            Assert.Equal((L10n.Localize("Error"), "There is no such timer of yours."), (TestApp.Alerts.Last().Title, TestApp.Alerts.Last().Message));
+            Assert.Same(save, app.Modal);
+        }
+
         private static void Select(Picker picker, string item)
         {
             picker.SelectedIndex = picker.Items.IndexOf(item);
