@@ -172,10 +172,10 @@ namespace ProjectHours
                     timer.Comment = commentEntry.Text;
                 }
                 timer.Travel = travelSwitch.IsToggled;
-                // BaseUtcOffset excludes daylight saving. A zone with a base offset of +1h stores
-                // 36,000,000,000 ticks all year round.
+                // The offset now, daylight saving included. A zone of +1h stores 36,000,000,000
+                // ticks in winter and 72,000,000,000 in summer.
                 timer.TimeZone = System.TimeZoneInfo.Local.Id;
-                timer.UtcTimeOffSet = System.TimeZoneInfo.Local.BaseUtcOffset.Ticks;
+                timer.UtcTimeOffSet = System.TimeZoneInfo.Local.GetUtcOffset(System.DateTime.Now).Ticks;
 
                 ITimerService timerService = new TimerService();
                 // The timer is stopped and sent before any navigation starts. When that fails the
