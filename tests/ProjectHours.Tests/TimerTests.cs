@@ -57,11 +57,7 @@ namespace ProjectHours.Tests
         public void CancelFromMenuAfterConfirmRemovesTimer()
         {
             using var app = new TestApp();
-            app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
-            app.ChooseMenu("Timer");
-            var page = Assert.IsType<TimerPage>(app.Shown);
-            Select(TestApp.Find<Picker>(page), "Office move");
-            TapImage(page, "play.png");
+            var page = StartOfficeMoveTimer(app);
             Assert.Single(app.Server.Store.Timers);
 
             TapImage(page, "delete.png");
@@ -107,15 +103,7 @@ namespace ProjectHours.Tests
         {
             using var app = new TestApp();
             app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
-            var timerId = Guid.NewGuid();
-            app.Server.Store.Timers.Add(new Backend.Timer
-            {
-                Id = timerId,
-                ApplicationUserId = AdminId.ToString(),
-                ProjectId = WebsiteId,
-                State = Backend.TimerState.Running,
-                TimerIntervals = { new Backend.TimerInterval { Id = Guid.NewGuid(), TimerId = timerId, StartTime = DateTime.Now.AddHours(startInHours) } },
-            });
+            AddWebsiteTimer(app, Backend.TimerState.Running, DateTime.Now.AddHours(startInHours), DateTime.MaxValue);
 
             app.ChooseMenu("Timer");
 
@@ -138,15 +126,7 @@ namespace ProjectHours.Tests
         {
             using var app = new TestApp();
             app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
-            var timerId = Guid.NewGuid();
-            app.Server.Store.Timers.Add(new Backend.Timer
-            {
-                Id = timerId,
-                ApplicationUserId = AdminId.ToString(),
-                ProjectId = WebsiteId,
-                State = Backend.TimerState.Paused,
-                TimerIntervals = { new Backend.TimerInterval { Id = Guid.NewGuid(), TimerId = timerId, StartTime = DateTime.Now.AddHours(-1), EndTime = DateTime.Now } },
-            });
+            AddWebsiteTimer(app, Backend.TimerState.Paused, DateTime.Now.AddHours(-1), DateTime.Now);
             app.Server.Store.Projects.Single(p => p.Id == WebsiteId).Active = false;
 
             app.ChooseMenu("Timer");
@@ -161,11 +141,7 @@ namespace ProjectHours.Tests
         public void CancelThatServerRefusesShowsErrorAndKeepsPage()
         {
             using var app = new TestApp();
-            app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
-            app.ChooseMenu("Timer");
-            var page = Assert.IsType<TimerPage>(app.Shown);
-            Select(TestApp.Find<Picker>(page), "Office move");
-            TapImage(page, "play.png");
+            var page = StartOfficeMoveTimer(app);
             app.Server.Store.Timers.Clear();
 
             TapImage(page, "delete.png");
@@ -179,11 +155,7 @@ namespace ProjectHours.Tests
         public void SaveThatServerRefusesShowsErrorAndKeepsSavePage()
         {
             using var app = new TestApp();
-            app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
-            app.ChooseMenu("Timer");
-            var page = Assert.IsType<TimerPage>(app.Shown);
-            Select(TestApp.Find<Picker>(page), "Office move");
-            TapImage(page, "play.png");
+            var page = StartOfficeMoveTimer(app);
             TapImage(page, "stop.png");
             var save = Assert.IsType<TimerSavePage>(app.Modal);
             app.Server.Store.Timers.Clear();
@@ -193,6 +165,31 @@ namespace ProjectHours.Tests
             TestApp.AssertNoHandlerExceptions();
             Assert.Equal((L10n.Localize("Error"), "There is no such timer of yours."), (TestApp.Alerts.Last().Title, TestApp.Alerts.Last().Message));
             Assert.Same(save, app.Modal);
+        }
+
+        /// <summary>Logs in as the admin and starts a timer on Office move from the menu's timer page.</summary>
+        private static TimerPage StartOfficeMoveTimer(TestApp app)
+        {
+            app.StartLoggedIn(TestApp.AdminEmail, TestApp.AdminPassword);
+            app.ChooseMenu("Timer");
+            var page = Assert.IsType<TimerPage>(app.Shown);
+            Select(TestApp.Find<Picker>(page), "Office move");
+            TapImage(page, "play.png");
+            return page;
+        }
+
+        /// <summary>Puts a timer of the admin on Website redesign in the back end, with one interval (open when it ends at DateTime.MaxValue).</summary>
+        private static void AddWebsiteTimer(TestApp app, Backend.TimerState state, DateTime start, DateTime end)
+        {
+            var timerId = Guid.NewGuid();
+            app.Server.Store.Timers.Add(new Backend.Timer
+            {
+                Id = timerId,
+                ApplicationUserId = AdminId.ToString(),
+                ProjectId = WebsiteId,
+                State = state,
+                TimerIntervals = { new Backend.TimerInterval { Id = Guid.NewGuid(), TimerId = timerId, StartTime = start, EndTime = end } },
+            });
         }
 
         private static void Select(Picker picker, string item)
