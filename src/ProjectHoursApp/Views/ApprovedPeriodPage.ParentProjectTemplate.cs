@@ -3,14 +3,14 @@ namespace ProjectHoursApp.Views {
     using Xamarin.Forms.Xaml;
     
     
-    public partial class ApprovedPeriodPage : global::Xamarin.Forms.ContentPage {
+    public partial class ApprovedPeriodPage : ContentPage {
         
         /// <summary>
-        /// Builds the row for one project: a bold header with the name on the left and the total on
+        /// Builds the row for one parent project: a bold header with the name on the left and the total on
         /// the right, then its sub-projects stacked below. Binding paths are strings, so a renamed
         /// property shows blank instead of failing.
         /// </summary>
-        private DataTemplate CreateProjectTemplate() {
+        private DataTemplate CreateParentProjectTemplate() {
             return new DataTemplate(() => {
                 var nameLabel = new Label {
                     HorizontalOptions = LayoutOptions.Start,
@@ -53,10 +53,10 @@ namespace ProjectHoursApp.Views {
             });
         }
 
-        // Parent-project rows (.3): the view of CreateProjectTemplate, as a Func<object> for new DataTemplate(...).
-        private object LoadParentProjectTemplate() => CreateProjectTemplate().CreateContent();
+        // Parent-project rows: the view of CreateParentProjectTemplate, as a Func<object> for new DataTemplate(...).
+        private object LoadParentProjectTemplate() => CreateParentProjectTemplate().CreateContent();
 
-        // Sub-project rows of a parent project: name, total and activities (ProjectTemplate.LoadDataTemplate, .5).
-        private DataTemplate CreateSubProjectTemplate() => new DataTemplate(new ApprovalTemplate.GroupTemplate.ProjectTemplate { root = this, parentValues = new object[0] }.LoadDataTemplate);
+        // Sub-project rows of a parent project: name, total and activities (SubProjectTemplate.LoadDataTemplate).
+        private DataTemplate CreateSubProjectTemplate() => new DataTemplate(new ApprovalTemplate.GroupTemplate.SubProjectTemplate { root = this, parentValues = new object[0] }.LoadDataTemplate);
     }
 }

@@ -9,7 +9,7 @@ namespace ProjectHoursApp.Views
         {
             internal sealed partial class GroupTemplate
             {
-                internal sealed partial class ProjectTemplate
+                internal sealed partial class SubProjectTemplate
                 {
                     internal object[] parentValues;
                     internal ApprovedPeriodPage root;

@@ -1,7 +1,6 @@
 using ProjectHoursApp.UIComponents;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using Xamarin.Forms.Xaml;
 
 namespace ProjectHoursApp.Views
 {
@@ -17,7 +16,7 @@ namespace ProjectHoursApp.Views
             var stkMainLayout = new StackLayout();
             var grid = new Grid();
             var stackLayout = new StackLayout();
-            var label = new Label();
+            var lblUserName = new Label();
             var lblContractHours = new Label();
             var lblProjectTotalTime = new Label();
             var chkApproved = new CheckBox();
@@ -27,18 +26,16 @@ namespace ProjectHoursApp.Views
             // without clashing between rows.
             INameScope nameScope = new NameScope();
             NameScope.SetNameScope(viewCell, nameScope);
-            nameScope.RegisterName("LabelUserName", label);
-            // StyleId is filled only when still unset, so any value already assigned to the
-            // control is kept.
-            if (label.StyleId == null) label.StyleId = "LabelUserName";
+            nameScope.RegisterName("LabelUserName", lblUserName);
+            lblUserName.StyleId = "LabelUserName";
             nameScope.RegisterName("LabelContractHours", lblContractHours);
-            if (lblContractHours.StyleId == null) lblContractHours.StyleId = "LabelContractHours";
+            lblContractHours.StyleId = "LabelContractHours";
             nameScope.RegisterName("LabelProjectTotalTime", lblProjectTotalTime);
-            if (lblProjectTotalTime.StyleId == null) lblProjectTotalTime.StyleId = "LabelProjectTotalTime";
+            lblProjectTotalTime.StyleId = "LabelProjectTotalTime";
             nameScope.RegisterName("CheckboxApproved", chkApproved);
-            if (chkApproved.StyleId == null) chkApproved.StyleId = "CheckboxApproved";
+            chkApproved.StyleId = "CheckboxApproved";
             nameScope.RegisterName("GridHoursTotal", gridHoursTotal);
-            if (gridHoursTotal.StyleId == null) gridHoursTotal.StyleId = "GridHoursTotal";
+            gridHoursTotal.StyleId = "GridHoursTotal";
 
             // The whole cell reacts to a tap, so tapping anywhere on the row goes to the page's
             // tap handler.
@@ -51,90 +48,54 @@ namespace ProjectHoursApp.Views
             if (!Resources.TryGetValue("boolToColor", out boolToColor))
                 Application.Current.Resources.TryGetValue("boolToColor", out boolToColor);
 
-            var bindableBackgroundColor = new BindingExtension();
-
-
-            bindableBackgroundColor.Converter = (IValueConverter)boolToColor;
-
-
             // The background follows the row's IsSelected flag through the converter, which is
             // what highlights the selected row.
-            bindableBackgroundColor.Path = "IsSelected";
-            // ProvideValue is called with a null service provider; it only turns the path and
-            // converter into a binding.
-            BindingBase bindableBackgroundColorBinding = ((IMarkupExtension<BindingBase>)bindableBackgroundColor).ProvideValue(null);
-            stkMainLayout.SetBinding(VisualElement.BackgroundColorProperty, (BindingBase)bindableBackgroundColorBinding);
-
-
+            stkMainLayout.SetBinding(VisualElement.BackgroundColorProperty, new Binding("IsSelected", converter: (IValueConverter)boolToColor));
 
             var columnDef = new ColumnDefinition();
             // Star widths share the row as 56 : 20 : 24 of the available width, so on a
             // 300-point-wide row the columns get 168, 60 and 72 points.
-            columnDef.SetValue(ColumnDefinition.WidthProperty, new GridLengthTypeConverter().ConvertFromInvariantString("56*"));
+            columnDef.SetValue(ColumnDefinition.WidthProperty, new GridLength(56, GridUnitType.Star));
             grid.ColumnDefinitions.Add(columnDef);
             var columnDef2 = new ColumnDefinition();
-            columnDef2.SetValue(ColumnDefinition.WidthProperty, new GridLengthTypeConverter().ConvertFromInvariantString("20*"));
+            columnDef2.SetValue(ColumnDefinition.WidthProperty, new GridLength(20, GridUnitType.Star));
             grid.ColumnDefinitions.Add(columnDef2);
             var columnDef3 = new ColumnDefinition();
-            columnDef3.SetValue(ColumnDefinition.WidthProperty, new GridLengthTypeConverter().ConvertFromInvariantString("24*"));
+            columnDef3.SetValue(ColumnDefinition.WidthProperty, new GridLength(24, GridUnitType.Star));
             grid.ColumnDefinitions.Add(columnDef3);
-
-
 
             stackLayout.SetValue(Grid.ColumnProperty, 0);
             stackLayout.SetValue(StackLayout.OrientationProperty, StackOrientation.Horizontal);
 
-
-
-
-            var userName = new BindingExtension();
-            userName.Path = "UserName";
-            BindingBase userNameBinding = ((IMarkupExtension<BindingBase>)userName).ProvideValue(null);
-            label.SetBinding(Label.TextProperty, (BindingBase)userNameBinding);
+            lblUserName.SetBinding(Label.TextProperty, "UserName");
 
             // Name and contract hours share column 0 side by side; the name uses the Small font
             // size and the hours use Micro.
-            label.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Small, typeof(Label)));
-            label.SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Start"));
-            label.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
-            stackLayout.Children.Add(label);
+            lblUserName.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Small, typeof(Label)));
+            lblUserName.SetValue(Label.HorizontalTextAlignmentProperty, TextAlignment.Start);
+            lblUserName.SetValue(Label.VerticalTextAlignmentProperty, TextAlignment.Center);
+            stackLayout.Children.Add(lblUserName);
 
-
-
-
-            var contractHours = new BindingExtension();
-            contractHours.Path = "ContractHours";
-            BindingBase contractHoursBinding = ((IMarkupExtension<BindingBase>)contractHours).ProvideValue(null);
-            lblContractHours.SetBinding(Label.TextProperty, binding: (BindingBase)contractHoursBinding);
-            lblContractHours.SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Start"));
+            lblContractHours.SetBinding(Label.TextProperty, "ContractHours");
+            lblContractHours.SetValue(Label.HorizontalTextAlignmentProperty, TextAlignment.Start);
             lblContractHours.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Micro, typeof(Label)));
-            lblContractHours.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
-
+            lblContractHours.SetValue(Label.VerticalTextAlignmentProperty, TextAlignment.Center);
 
             stackLayout.Children.Add(lblContractHours);
             grid.Children.Add(stackLayout);
 
-
-
             lblProjectTotalTime.SetValue(Grid.ColumnProperty, 1);
             // NoWrap keeps the total on one line in its 20% column.
             lblProjectTotalTime.SetValue(Label.LineBreakModeProperty, LineBreakMode.NoWrap);
-            var projectTotalTime = new BindingExtension();
-            projectTotalTime.Path = "ProjectTotalTime";
-            BindingBase projectTotalTimeBinding = ((IMarkupExtension<BindingBase>)projectTotalTime).ProvideValue(null);
-            lblProjectTotalTime.SetBinding(Label.TextProperty, (BindingBase)projectTotalTimeBinding);
+            lblProjectTotalTime.SetBinding(Label.TextProperty, "ProjectTotalTime");
             lblProjectTotalTime.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Small, typeof(Label)));
             lblProjectTotalTime.SetValue(Label.HorizontalOptionsProperty, LayoutOptions.End);
-            lblProjectTotalTime.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
+            lblProjectTotalTime.SetValue(Label.VerticalTextAlignmentProperty, TextAlignment.Center);
 
             grid.Children.Add(lblProjectTotalTime);
 
-
             chkApproved.SetValue(Grid.ColumnProperty, 2);
-            var approve = new BindingExtension();
-            approve.Path = "Approved";
-            BindingBase approveBinding = ((IMarkupExtension<BindingBase>)approve).ProvideValue(null);
-            chkApproved.SetBinding(CheckBox.IsCheckedProperty, (BindingBase)approveBinding);
+            chkApproved.SetBinding(CheckBox.IsCheckedProperty, "Approved");
             chkApproved.SetValue(CheckBox.ColorProperty, Color.Green);
             // Disabled so the tick only shows the bound Approved value and cannot be changed from
             // the row.
@@ -144,13 +105,9 @@ namespace ProjectHoursApp.Views
 
             stkMainLayout.Children.Add(grid);
 
-
-            var expandState = new BindingExtension();
             // The detail grid is shown only while the row is selected, tied to the same IsSelected
             // flag as the highlight.
-            expandState.Path = "IsSelected";
-            BindingBase expandStateBinding = ((IMarkupExtension<BindingBase>)expandState).ProvideValue(null);
-            gridHoursTotal.SetBinding(VisualElement.IsVisibleProperty, (BindingBase)expandStateBinding);
+            gridHoursTotal.SetBinding(VisualElement.IsVisibleProperty, "IsSelected");
 
             gridHoursTotal.SetValue(View.VerticalOptionsProperty, LayoutOptions.End);
 
@@ -169,12 +126,9 @@ namespace ProjectHoursApp.Views
             // Zero spacing keeps the generated project rows packed together.
             stkProjectHoursHorizOuter.SetValue(StackLayout.SpacingProperty, 0d);
 
-            var parentProjects = new BindingExtension();
-            parentProjects.Path = "ParentProjects";
-            BindingBase parentProjectsBinding = ((IMarkupExtension<BindingBase>)parentProjects).ProvideValue(null);
             // BindableLayout creates one child per item in ParentProjects using the template set
             // below.
-            stkProjectHoursHorizOuter.SetBinding(BindableLayout.ItemsSourceProperty, parentProjectsBinding);
+            stkProjectHoursHorizOuter.SetBinding(BindableLayout.ItemsSourceProperty, "ParentProjects");
             var parentProjectTemplate = new DataTemplate(LoadParentProjectTemplate);
 
             stkProjectHoursHorizOuter.SetValue(BindableLayout.ItemTemplateProperty, parentProjectTemplate);
@@ -186,21 +140,12 @@ namespace ProjectHoursApp.Views
             stkProjectHoursHoriz.SetValue(Grid.RowProperty, 1);
             stkProjectHoursHoriz.SetValue(StackLayout.SpacingProperty, 0d);
 
-
-
-            var projects = new BindingExtension();
-            projects.Path = "Projects";
-            BindingBase projectsBinding = ((IMarkupExtension<BindingBase>)projects).ProvideValue(null);
             // The project list is filled from Projects the same way as the parent projects list.
-            stkProjectHoursHoriz.SetBinding(BindableLayout.ItemsSourceProperty, projectsBinding);
+            stkProjectHoursHoriz.SetBinding(BindableLayout.ItemsSourceProperty, "Projects");
             var projectTemplate = new DataTemplate(LoadProjectTemplate);
 
             stkProjectHoursHoriz.SetValue(BindableLayout.ItemTemplateProperty, projectTemplate);
             gridHoursTotal.Children.Add(stkProjectHoursHoriz);
-
-
-
-
 
             // Added after the main grid so the details appear below the summary line when the row
             // is expanded.

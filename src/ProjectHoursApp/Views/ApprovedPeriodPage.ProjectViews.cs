@@ -6,10 +6,6 @@ namespace ProjectHoursApp.Views
 {
     public partial class ApprovedPeriodPage : ContentPage
     {
-        #region Public Constructors
-
-        #endregion
-
         #region Templates
 
         /// <summary>
@@ -112,7 +108,7 @@ namespace ProjectHoursApp.Views
             return layout;
         }
 
-        // Project rows (.3) and their activity rows: the builders above.
+        // Project rows and their activity rows: the builders above.
         private object LoadProjectTemplate() => CreateProjectView();
 
         private static View CreateProjectActivityView() => CreatePeriodActivityView();
