@@ -647,9 +647,9 @@ namespace ProjectHours
             // always belong to the current project.
             activityPicker.Items.Clear();
             
-            foreach (var project in activities)
+            foreach (var activity in activities)
             {
-                activityPicker.Items.Add(project.Name);
+                activityPicker.Items.Add(activity.Name);
             }
 
             string activityNoneLabel = L10n.Localize("None");
