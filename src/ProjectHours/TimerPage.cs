@@ -937,8 +937,7 @@ namespace ProjectHours
                 sb.Append(L10n.Localize("TimerIsStartedAlready"));
             }
 
-            var resultInString = sb.ToString();
-            return resultInString;
+            return sb.ToString();
         }
 
         private Guid GetSelectedProjectId()
