@@ -995,12 +995,12 @@ namespace ProjectHours
                     if (!string.IsNullOrEmpty(offlineTime))
                     {
                         progressLabel.Text = offlineTime;
-                        var mm = offlineTime.Split(new char[] { ':' });
+                        var timeParts = offlineTime.Split(new char[] { ':' });
                         // Turns the "hh:mm:ss" progress string from the server into the local
                         // elapsed-time counter, so ticks continue from server time. Example:
                         // "25:03:07" gives 25 hours, 3 minutes, 7 seconds, and TimeSpan carries
                         // the 25 hours into 1 day and 1 hour.
-                        TimerTimeElapsed = new TimeSpan(Convert.ToInt32(mm[0]), Convert.ToInt32(mm[1]), Convert.ToInt32(mm[2]));
+                        TimerTimeElapsed = new TimeSpan(Convert.ToInt32(timeParts[0]), Convert.ToInt32(timeParts[1]), Convert.ToInt32(timeParts[2]));
                         // Each call to Device.StartTimer registers one more one-second callback.
                         // A new token ends the earlier one, so only one writes TimerTimeElapsed.
                         var token = ticker = new object();
