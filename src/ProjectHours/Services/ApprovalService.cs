@@ -52,8 +52,8 @@ namespace ProjectHours.Services
             // A failure status gives an empty list. A null body makes the List constructor throw.
             if (!message.IsSuccessStatusCode) return new List<ApprovedPeriod>();
             var messageText = message.Content.ReadAsStringAsync();
-            var activities = JsonConvert.DeserializeObject<ApprovedPeriod[]>(messageText.Result);
-            return new List<ApprovedPeriod>(activities);
+            var approvedPeriods = JsonConvert.DeserializeObject<ApprovedPeriod[]>(messageText.Result);
+            return new List<ApprovedPeriod>(approvedPeriods);
         }
 
 

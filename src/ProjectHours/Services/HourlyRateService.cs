@@ -22,8 +22,8 @@ namespace ProjectHours.Services
             var message = httpClient.GetAsync(new Uri(App.ApiUrl + "/HourlyRates/" + organisationId))
                 .Result;
             var messageText = message.Content.ReadAsStringAsync();
-            var activities = JsonConvert.DeserializeObject<HourlyRate[]>(messageText.Result);
-            return new List<HourlyRate>(activities);
+            var hourlyRates = JsonConvert.DeserializeObject<HourlyRate[]>(messageText.Result);
+            return new List<HourlyRate>(hourlyRates);
         }
     }
 }

@@ -31,9 +31,9 @@ namespace ProjectHours.Services
             var task = response.Content.ReadAsStringAsync();
             var responseJason = task.Result;
             // A body of "null" deserializes to null, which gives an empty list.
-            var messages = JsonConvert.DeserializeObject<Project[]>(responseJason);
+            var projectArray = JsonConvert.DeserializeObject<Project[]>(responseJason);
              
-            return new List<Project>(messages ?? new Project[0]);
+            return new List<Project>(projectArray ?? new Project[0]);
         }
 
         public List<ProjectHours.Models.Project2> GetProjects2()
@@ -47,11 +47,11 @@ namespace ProjectHours.Services
             var response = client.GetAsync(new Uri(uri)).Result;
             var task = response.Content.ReadAsStringAsync();
             var responseJason = task.Result;
-            var messages = JsonConvert.DeserializeObject<ProjectHours.Models.Project2[]>(responseJason);
-            var projects = new List<ProjectHours.Models.Project2>(messages ?? new ProjectHours.Models.Project2[0]);
+            var projectArray = JsonConvert.DeserializeObject<ProjectHours.Models.Project2[]>(responseJason);
+            var projects = new List<ProjectHours.Models.Project2>(projectArray ?? new ProjectHours.Models.Project2[0]);
 
 
-            if(messages != null){
+            if(projectArray != null){
                 foreach(var project in projects){
                     // Lists of zero or one activity are left as they are, since sorting cannot
                     // change them.
@@ -80,8 +80,8 @@ namespace ProjectHours.Services
             var response = client.GetAsync(new Uri(uri)).Result;
             var task = response.Content.ReadAsStringAsync();
             var responseJson = task.Result;
-            var messages = JsonConvert.DeserializeObject<Project[]>(responseJson);
-            var projects = new List<Project>(messages);
+            var projectArray = JsonConvert.DeserializeObject<Project[]>(responseJson);
+            var projects = new List<Project>(projectArray);
             return projects;
         }
 
@@ -96,8 +96,8 @@ namespace ProjectHours.Services
             var response = client.GetAsync(new Uri(uri)).Result;
             var task = response.Content.ReadAsStringAsync();
             var responseJson = task.Result;
-            var messages = JsonConvert.DeserializeObject<Project[]>(responseJson);
-            var projects = new List<Project>(messages);
+            var projectArray = JsonConvert.DeserializeObject<Project[]>(responseJson);
+            var projects = new List<Project>(projectArray);
             return projects;
         }
 
