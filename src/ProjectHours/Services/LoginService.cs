@@ -92,11 +92,11 @@ namespace ProjectHours.Services
             Uri uri = new Uri(App.ApiUrl + "/Login2/");
             var message = httpClient.GetAsync(uri).Result;
 
-            var responsemessage = message.IsSuccessStatusCode;
+            var isSuccess = message.IsSuccessStatusCode;
             var messageText = message.Content.ReadAsStringAsync().Result; ;
 
 
-            return Tuple.Create<bool, string>(responsemessage, messageText);
+            return Tuple.Create<bool, string>(isSuccess, messageText);
         }
     }
 }
