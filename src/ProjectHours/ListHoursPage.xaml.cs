@@ -96,7 +96,7 @@ namespace ProjectHours
         /// </summary>
         public async void AskForRating()
         {
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 bool askReviewQuestion = false;
                 // This cast assumes "StartDate" was already stored as a DateTime; it is read even
@@ -126,7 +126,7 @@ namespace ProjectHours
                     Application.Current.Properties["ReviewQuestionDate"] = DateTime.Today;
                 }
             }
-            else if (Device.RuntimePlatform == "iOS")
+            else if (Device.RuntimePlatform == Device.iOS)
             {
                 await Plugin.StoreReview.CrossStoreReview.Current.RequestReview(false);
             }
@@ -270,7 +270,7 @@ namespace ProjectHours
 
             // On larger iOS devices the bottom margin keeps the timer button clear of the lower
             // screen edge.
-            if (Device.RuntimePlatform == "iOS" && !Utilities.IsASmallDevice())
+            if (Device.RuntimePlatform == Device.iOS && !Utilities.IsASmallDevice())
             {
                 timerButton.Margin = new Thickness(6, 6, 6, 30);
             }
@@ -390,9 +390,9 @@ namespace ProjectHours
             {
                 // This cast assumes the app's main page is a ProjectHoursApp2 MainPage; the timer
                 // opens as that page's detail, not as a modal.
-                ProjectHoursApp2.Views.MainPage mp = (ProjectHoursApp2.Views.MainPage) Application.Current.MainPage;
-                mp.Detail = new NavigationPage(new TimerPage());
-                mp.ResetMenu(ProjectHoursApp2.Models.MenuItemType.Timer);
+                ProjectHoursApp2.Views.MainPage mainPage = (ProjectHoursApp2.Views.MainPage) Application.Current.MainPage;
+                mainPage.Detail = new NavigationPage(new TimerPage());
+                mainPage.ResetMenu(ProjectHoursApp2.Models.MenuItemType.Timer);
             }
             else
             {
@@ -491,9 +491,7 @@ namespace ProjectHours
 
             // The footer total covers the same list the page shows, so an empty day shows the sum
             // of no entries.
-            var sessionHours = TimeCalculation.SumHourEntries(hoursEntries);
-
-            footerGrid.SetTime(sessionHours);
+            footerGrid.SetTime(TimeCalculation.SumHourEntries(hoursEntries));
         }
 
         private bool DisplayLoginPageIfNotLoggedIn()
