@@ -91,10 +91,8 @@ namespace ProjectHours
             // The handlers above read username and password only when clicked, so assigning the
             // fields here, after the handlers are attached, is fine. These assignments must stay
             // before the layouts below, which take the same Entry instances.
-            var voidUsername = new Entry { Text = "", TextColor = Color.Black };
-            username = voidUsername;
-            var voidPassword = new Entry { Text = "", TextColor = Color.Black, IsPassword = true };
-            password = voidPassword;
+            username = new Entry { Text = "", TextColor = Color.Black };
+            password = new Entry { Text = "", TextColor = Color.Black, IsPassword = true };
 
             // The two branches build the same StackLayout. Only the non-iOS branch wraps it in a
             // ScrollView.
