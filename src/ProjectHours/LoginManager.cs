@@ -113,8 +113,7 @@ namespace ProjectHours
             string codeClean = ProjectHoursApp.Utilities.Utilities.RemoveWhitespace(code);
             // After whitespace removal, "123 456" is sent as "123456".
             ILoginService loginService = new LoginService();
-             var result = await loginService.VerifyTwoFactorCode(codeClean);
-            return result;
+            return await loginService.VerifyTwoFactorCode(codeClean);
 
         }
 
