@@ -66,8 +66,7 @@ namespace ProjectHours
                 // use the current culture's short time format.
                 if (StartTime.HasValue && EndTime.HasValue )
                 {
-                    var output = StartTime.Value.ToShortTimeString()+" "+L10n.Localize("To")+" "+EndTime.Value.ToShortTimeString();
-                    return output;
+                    return StartTime.Value.ToShortTimeString()+" "+L10n.Localize("To")+" "+EndTime.Value.ToShortTimeString();
                 }
 
                 return null;
