@@ -85,9 +85,9 @@ namespace ProjectHours
             // for example "&amp;" as "&".
             viewModel.Materials = new MaterialUnitHours.Services.MaterialUnitService().GetMaterialUnits();
 
-            foreach (var v in viewModel.Materials)
+            foreach (var material in viewModel.Materials)
             {
-                v.Name = System.Net.WebUtility.HtmlDecode(v.Name);
+                material.Name = System.Net.WebUtility.HtmlDecode(material.Name);
             }
         }
 
@@ -239,7 +239,7 @@ namespace ProjectHours
             saveButton.Clicked += SaveButton_Clicked;
             cancelButton.Clicked += CancelButton_Clicked;
 
-            var grid = new StackLayout
+            var pageLayout = new StackLayout
             {
                 Padding = 0,
                 Children = {
@@ -256,7 +256,7 @@ namespace ProjectHours
                     }
                 }
             };
-            this.Content = grid;
+            this.Content = pageLayout;
         }
 
         private void CancelButton_Clicked(object sender, EventArgs e)
