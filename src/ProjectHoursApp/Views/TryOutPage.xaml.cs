@@ -58,9 +58,9 @@ namespace ProjectHoursApp.Views
                 var tryOutInfo = new TryOutInfo {Name = Name.Text, Email = Email.Text, Company = Company.Text};
                 // Assumes the application's main page is a MainPage; any other type makes this
                 // cast throw.
-                var service= (MainPage)Application.Current.MainPage;
-                service.Detail = new NavigationPage(new TryOutNextPage(tryOutInfo));
-                service.ResetMenu(MenuItemType.TryOutNext);
+                var mainPage = (MainPage)Application.Current.MainPage;
+                mainPage.Detail = new NavigationPage(new TryOutNextPage(tryOutInfo));
+                mainPage.ResetMenu(MenuItemType.TryOutNext);
             }
         }
 
@@ -70,7 +70,7 @@ namespace ProjectHoursApp.Views
             {
                 // The MailAddress constructor throws FormatException for malformed text; the
                 // instance itself is not used.
-                var gh = new MailAddress(emailaddress);
+                var mailAddress = new MailAddress(emailaddress);
                 return true;
             }
             catch (FormatException)
