@@ -123,17 +123,17 @@ namespace ProjectHoursApp.Views
 
         void ModifyMaterialEntry_Clicked(object sender, EventArgs e)
         {
-            EditMaterialUnit();
+            EditMaterialEntry();
         }
 
         async void DeleteMaterialEntry_Clicked(object sender, EventArgs e)
         {
-            await RemoveMaterialUnit();
+            await RemoveMaterialEntry();
             // Reloads even when deletion was cancelled or nothing was selected.
             RefreshList();
         }
 
-        async void EditMaterialUnit()
+        async void EditMaterialEntry()
         {
             if (MaterialEntries.SelectedItem != null)
             {
@@ -154,7 +154,7 @@ namespace ProjectHoursApp.Views
             }
         }
 
-        async Task RemoveMaterialUnit()
+        async Task RemoveMaterialEntry()
         {
 
             if (MaterialEntries.SelectedItem != null)
