@@ -34,8 +34,7 @@ namespace ProjectHoursApp.Utilities
                 {
                     // Removing the last character raises TextChanged again, so the check repeats
                     // until the text fits.
-                    var text = entry.Text.Remove(entry.Text.Length - 1);
-                    entry.Text = text;
+                    entry.Text = entry.Text.Remove(entry.Text.Length - 1);
                 }
             }
         }
