@@ -30,7 +30,7 @@ namespace ProjectHoursApp.Views
 
             // On larger iOS devices, the extra bottom margin of 30 lifts the Back button clear of
             // the screen's bottom edge.
-            if (Device.RuntimePlatform == "iOS" && !Utilities.Utilities.IsASmallDevice())
+            if (Device.RuntimePlatform == Device.iOS && !Utilities.Utilities.IsASmallDevice())
             {
                 Back.Margin = new Thickness(6, 6, 6, 30);
             }
@@ -57,7 +57,7 @@ namespace ProjectHoursApp.Views
                 Application.Current.MainPage = new ProjectHoursApp2.Views.MainPage();
             }
 
-            if (Device.RuntimePlatform == "iOS" && !Utilities.Utilities.IsASmallDevice())
+            if (Device.RuntimePlatform == Device.iOS && !Utilities.Utilities.IsASmallDevice())
             {
                 Back.Margin = new Thickness(6, 6, 6, 30);
             }

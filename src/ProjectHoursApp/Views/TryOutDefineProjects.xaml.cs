@@ -29,7 +29,7 @@ namespace ProjectHoursApp.Views
             }
 
             // Extra bottom margin applies only to larger iOS devices.
-            if (Device.RuntimePlatform == "iOS" && !Utilities.Utilities.IsASmallDevice())
+            if (Device.RuntimePlatform == Device.iOS && !Utilities.Utilities.IsASmallDevice())
             {
                 ButtonNext.Margin = new Thickness(6, 6, 6, 30);
             }
@@ -52,7 +52,7 @@ namespace ProjectHoursApp.Views
                 TryOutInfo.Activity2 = Project1Activity2.Text;
                 // Source records which app store the trial came from: iOS maps to Apple and every
                 // other platform to Google.
-                if (Device.RuntimePlatform == "iOS") TryOutInfo.Source = "Apple"; else TryOutInfo.Source = "Google";
+                if (Device.RuntimePlatform == Device.iOS) TryOutInfo.Source = "Apple"; else TryOutInfo.Source = "Google";
                 // Only the first two characters of the locale are kept, so a locale such as
                 // "nl-NL" is stored as "nl".
                 TryOutInfo.Language = L10n.Locale().Substring(0, 2);

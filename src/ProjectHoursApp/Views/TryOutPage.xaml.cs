@@ -18,7 +18,7 @@ namespace ProjectHoursApp.Views
             InitializeComponent();
             if (Utilities.Utilities.IsASmallDevice())
                 HeaderImage.IsVisible = false;
-            if (Device.RuntimePlatform == "iOS" && !Utilities.Utilities.IsASmallDevice())
+            if (Device.RuntimePlatform == Device.iOS && !Utilities.Utilities.IsASmallDevice())
                 ButtonNext.Margin = new Thickness(6, 6, 6, 30);
         }
 
